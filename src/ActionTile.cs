@@ -3,7 +3,6 @@ namespace MysticMayhem
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
     using MysticMayhem.Objects;
-    using MysticMayhem.Screens;
     using System;
     using System.Linq;
 

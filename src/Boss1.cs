@@ -171,7 +171,7 @@ namespace MysticMayhem
 
         public override void InitializeData(Vector3 position, int id, float scale, string displayName)
         {
-            data = new Boss1.InternalData();
+            data = new InternalData();
             data.InitializeData();
 
             data.ShootTimer = TimeSpan.FromMilliseconds(500);

@@ -100,7 +100,7 @@ namespace MysticMayhem
 
         public void InitializeData(Vector3 position, int id, string displayName, bool isFromSurvival)
         {
-            data = new ChangeStateTile.InternalData();
+            data = new InternalData();
             data.InitializeData();
             // SetValues sets _isSurvival back to false, so the true set here does not last.
             _isSurvival = true;
@@ -109,7 +109,7 @@ namespace MysticMayhem
 
         public override void InitializeData(Vector3 position, int id, float scale, string displayName)
         {
-            data = new ChangeStateTile.InternalData();
+            data = new InternalData();
             data.InitializeData();
             _isSurvival = false;
             SetValues(position, id, displayName);

@@ -55,7 +55,7 @@ namespace MysticMayhem
         {
             // Either switching to mouse and keyboard or reconnecting the gamepad mapped to the
             // hero dismisses the screen.
-            if (InputSettings.InputType == userControl.MOUSEKEYBOARD || GamePad.GetState(Game1.ControllerMapping["hero"]).IsConnected)
+            if (InputSettings.InputType == InputType.Keyboard || GamePad.GetState(Game1.ControllerMapping["hero"]).IsConnected)
             {
                 DisplayManager.RemoveScreen(this);
             }

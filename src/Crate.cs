@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using MysticMayhem.Misc;
 using MysticMayhem.Objects;
-using MysticMayhem.ParticleEffect;
 
 namespace MysticMayhem
 {
@@ -93,7 +92,7 @@ namespace MysticMayhem
 
         public override void InitializeData(Vector3 position, int id, float scale, string displayName)
         {
-            data = new Crate.InternalData();
+            data = new InternalData();
             data.InitializeData();
 
             // Position is set through the property; its setter may also mark the matrices for

@@ -3,12 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using MysticMayhem.Input;
-using Misc;
+using MysticMayhem.Misc;
 
 namespace MysticMayhem
 {
@@ -135,7 +134,7 @@ namespace MysticMayhem
 
             // Resets the elapsed time so the time spent loading content is not counted in the next
             // update.
-            Game.ResetElapsedTime();
+            DisplayManager.Game.ResetElapsedTime();
         }
 
         public void SetStart()

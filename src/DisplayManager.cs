@@ -3,12 +3,11 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using System.Linq;
-using Misc;
+using MysticMayhem.Misc;
 using MysticMayhem.Objects;
 using MysticMayhem.ObjectDataStorage;
 
@@ -20,6 +19,8 @@ namespace MysticMayhem
     {
         Slow,
         Fast,
+        Side,
+        FPS
     };
 
     public enum GravityMode
@@ -27,7 +28,8 @@ namespace MysticMayhem
         Up,
         SlowUp,
         Down,
-        SlowDown
+        SlowDown,
+        Flip
     };
 
     public enum LevelType
@@ -40,7 +42,13 @@ namespace MysticMayhem
     public enum PreviousKeyState
     {
         Y,
-        N
+        N,
+        Left,
+        Right,
+        Up,
+        Down,
+        ViewLeft,
+        ViewRight
     }
 
     #endregion

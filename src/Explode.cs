@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework.Graphics;
 using MysticMayhem;
 using MysticMayhem.Objects;
 using MysticMayhem.ObjectDataStorage;
-using Misc;
+using MysticMayhem.Misc;
 
 namespace MysticMayhem
 {

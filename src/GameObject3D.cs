@@ -4,7 +4,7 @@ using System.Linq;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
-using Misc;
+using MysticMayhem.Misc;
 
 namespace MysticMayhem
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using EasyStorage;
 using Microsoft.Xna.Framework.GamerServices;
 using System.IO;
 using MysticMayhem.Misc;

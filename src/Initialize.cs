@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -43,7 +42,7 @@ namespace MysticMayhem
             _loadingBackground = DisplayManager.Content.Load<Texture2D>(@"Menu/AlmeVexStudiosLogo");
             // The timer only runs from the end of loading, so a slow content load does not eat
             // into the splash.
-            Game.ResetElapsedTime();
+            DisplayManager.Game.ResetElapsedTime();
         }
 
         public override void UnloadContent()

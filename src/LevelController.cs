@@ -9,8 +9,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using Animation_NameSpace;
-using _3DModelLibrary;
 using MysticMayhem.ObjectDataStorage;
 using MysticMayhem.Input;
 using MysticMayhem.Objects;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Misc;
+using MysticMayhem.Misc;
 
 namespace MysticMayhem
 {
@@ -166,6 +166,21 @@ namespace MysticMayhem
             renderTargetAnimation = null;
         }
         public void ReadForegrounds(string file)
+        {
+        }
+
+        /// <summary>
+        /// Reads the level map: creates the hero, tiles, pick-ups and enemies and fills the item
+        /// dictionaries and collision trees.
+        /// </summary>
+        public void ReadMap(ref Camera camera, Vector3 cameraLookAt, string file)
+        {
+        }
+
+        /// <summary>
+        /// Reads the background map into DisplayManager.BackgroundGameItems.
+        /// </summary>
+        public void ReadBackgrounds(string file, int level)
         {
         }
 

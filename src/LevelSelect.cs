@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using MysticMayhem.Input;
 using System.IO;
-using EasyStorage;
 using MysticMayhem.Misc;
 
 namespace MysticMayhem

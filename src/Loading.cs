@@ -6,7 +6,7 @@ using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using Misc;
+using MysticMayhem.Misc;
 
 namespace MysticMayhem
 {

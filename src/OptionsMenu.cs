@@ -10,7 +10,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using MysticMayhem.Misc;
 using MysticMayhem.Input;
-using EasyStorage;
 
 namespace MysticMayhem
 {

@@ -5,12 +5,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using MysticMayhem.Input;
 using MysticMayhem.Objects;
-using MysticMayhem.Display.Screens;
-using MysticMayhem.AStar;
-using MysticMayhem.Spatial;
 using MysticMayhem.Misc;
-using Particle_System;
-using MysticMayhem.RenderTargetTextureAnimation;
 using MysticMayhem.RenderTargetAnimation;
 
 namespace MysticMayhem

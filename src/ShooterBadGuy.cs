@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Graphics;
 using MysticMayhem.Misc;
 using MysticMayhem.Objects;
 using MysticMayhem.RenderTargetAnimation;
-using MysticMayhem.IO;
 
 namespace MysticMayhem
 {

@@ -6,9 +6,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using MysticMayhem.Display.Screens;
 using MysticMayhem.Misc;
-using Particle_System;
 using MysticMayhem.Input;
 
 namespace MysticMayhem

@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Audio;
 using System.IO;
-using EasyStorage;
 using MysticMayhem.Objects;
 using MysticMayhem.Input;
 using MysticMayhem.Misc;
@@ -228,7 +227,7 @@ namespace MysticMayhem
             {
                 // Keyboard play never needs a pad, so only gamepad players are sent to the
                 // unplugged screen when the mapped controller drops.
-                if (InputSettings.InputType == InputType.KeyBoard || GamePad.GetState(Game1.ControllerMapping["hero"]).IsConnected)
+                if (InputSettings.InputType == InputType.Keyboard || GamePad.GetState(Game1.ControllerMapping["hero"]).IsConnected)
                 {
                     _isControllerNotConnected = false;
 

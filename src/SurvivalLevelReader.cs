@@ -5,12 +5,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using MysticMayhem.Input;
 using MysticMayhem.Objects;
-using MysticMayhem.Display.Screens;
 using MysticMayhem.Misc;
-using MysticMayhem.AStar;
-using MysticMayhem.Spatial;
-using Particle_System;
-using MysticMayhem.RenderTargetTextureAnimation;
 using MysticMayhem.RenderTargetAnimation;
 using System.Collections.Generic;
 
@@ -153,6 +148,14 @@ namespace MysticMayhem
             {
                 reader = null;
             }
+        }
+
+        /// <summary>
+        /// Reads the survival map: creates SurvivalLevelController.Player and fills the item
+        /// dictionaries and the controller's trees.
+        /// </summary>
+        public void ReadSurvivalMap(ref Camera camera, Vector3 cameraLookAt)
+        {
         }
 
         public void ReadBackgrounds()

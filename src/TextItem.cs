@@ -1,5 +1,4 @@
 using System;
-using MysticMayhem.Settings;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using MysticMayhem.Misc;

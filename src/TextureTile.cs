@@ -50,7 +50,7 @@ namespace MysticMayhem
                         else if (MysticMayhem.DisplayManager.CollisionMeshes.ContainsKey(data.Title))
                         {
                             data.Mesh = MysticMayhem.DisplayManager.CollisionMeshes[data.Title].Meshes["CollisionMesh"];
-                            if (Settings.Settings.DoubleItemsPlatform.Contains(data.Title))
+                            if (Settings.DoubleItemsPlatform.Contains(data.Title))
                             {
                                 // Listed double platforms widen their map rectangle by two extra
                                 // 10-unit cells.

@@ -1,8 +1,7 @@
 using Microsoft.Xna.Framework;
 using System.Security.Cryptography;
-using StorageDevices = EasyStorage;
 
-namespace Misc
+namespace MysticMayhem.Misc
 {
     public static class Extension
     {

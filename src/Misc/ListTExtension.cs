@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework.Graphics;
 
-namespace Misc
+namespace MysticMayhem.Misc
 {
     public static class ListTExtension
     {

@@ -7,7 +7,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.GamerServices;
 using MysticMayhem;
 
-namespace Misc
+namespace MysticMayhem.Misc
 {
     public static class Util
     {
@@ -207,7 +207,7 @@ namespace Misc
         /// int is computed as a long, so input already longer than totalDigits comes back
         /// unchanged. Null input throws.
         /// </summary>
-        public static string PadStringsWithZeros(string input, uint totalDigits)
+        public static string PadStringsWithZeros(this string input, uint totalDigits)
         {
             string result = string.Empty;
 

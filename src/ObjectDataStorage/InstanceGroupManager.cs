@@ -452,7 +452,7 @@ namespace MysticMayhem.ObjectDataStorage
                     // The second binding has an instance frequency of 1, so the GPU moves one
                     // InstanceDataVertex forward per instance and reuses the model vertices for
                     // each one.
-                    device.SetVertexBuffers(VertexBuffer, new VertexBufferBinding(InstanceBuffer, 0, 1));
+                    device.SetVertexBuffers(new VertexBufferBinding(VertexBuffer), new VertexBufferBinding(InstanceBuffer, 0, 1));
                     device.Indices = IndexBuffer;
 
                     foreach (EffectPass pass in DisplayManager.DisplayEffect.CurrentTechnique.Passes)

@@ -500,7 +500,7 @@ namespace MysticMayhem.ObjectDataStorage
                     }
                     // Stream 1 steps once per instance, which sends one InstanceDataVertex matrix
                     // to each copy of the model.
-                    device.SetVertexBuffers(VertexBuffer, new VertexBufferBinding(InstanceBuffer, 0, 1));
+                    device.SetVertexBuffers(new VertexBufferBinding(VertexBuffer), new VertexBufferBinding(InstanceBuffer, 0, 1));
                     device.Indices = IndexBuffer;
                     // Every pass is applied before the single draw, so only the last pass's state
                     // is in effect when it runs.

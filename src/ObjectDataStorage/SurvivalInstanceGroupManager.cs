@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
-using MysticMayhem.ObjectData;
 using MysticMayhem.Misc;
 
 namespace MysticMayhem.ObjectDataStorage

@@ -1,9 +1,6 @@
 using System;
 using MysticMayhem.Helpers;
 using MysticMayhem.Misc;
-using MysticMayhem.Objects.General.Draw3D;
-using MysticMayhem.SpriteManagement;
-using MysticMayhem.Vertices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

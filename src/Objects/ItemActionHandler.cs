@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework.Graphics;
 using MysticMayhem;
 using MysticMayhem.ObjectDataStorage;
 using MysticMayhem.Objects;
-using Misc;
+using MysticMayhem.Misc;
 
 namespace MysticMayhem.Objects
 {

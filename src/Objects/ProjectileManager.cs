@@ -53,7 +53,7 @@ namespace MysticMayhem.Objects
 					{
 						// Player-type objects hit the projectile unless titled CP, L or D. A hit
 						// projectile skips its own Update this frame.
-						if (data.Any(q => q.Type == ObjectType.Player && q.Title != "CP" && q.Title != "L" && q.Title != "D"))
+						if (data.Any(q => DisplayManager.Models[q.Title].Type == ObjectType.Player && q.Title != "CP" && q.Title != "L" && q.Title != "D"))
 						{
 							if (data.Any(q => q.Title == "BTY"))
 							{
