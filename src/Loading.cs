@@ -207,7 +207,7 @@ namespace MysticMayhem
             // screens to be gone: in order for the transition to look good we must
             // have actually drawn a frame without them before we perform the load.
 
-            if ((ScreenState == ScreenState.Hidden) && (DisplayManager.GetScreens().Length == 1))
+            if ((ScreenState == ScreenState.Active) && (DisplayManager.GetScreens().Length == 1))
             {
                 // This is only set after a frame has been drawn with nothing else on the stack.
                 otherScreensAreGone = true;

@@ -10,6 +10,8 @@ namespace MysticMayhem
         {
             using (Game1 game = new Game1())
             {
+                // No gamepad exists here: the keyboard presses a virtual one.
+                game.Components.Add(new VirtualGamePad(game));
                 game.Run();
             }
         }
