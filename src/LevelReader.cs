@@ -4,6 +4,8 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using MysticMayhem.Misc;
+using MysticMayhem.Objects;
+using MysticMayhem.ObjectDataStorage;
 
 namespace MysticMayhem
 {
@@ -170,18 +172,136 @@ namespace MysticMayhem
         }
 
         /// <summary>
-        /// Reads the level map: creates the hero, tiles, pick-ups and enemies and fills the item
-        /// dictionaries and collision trees.
+        /// Reads the level map. The map is a grid: one row per map row, top first, and in each cell
+        /// the Objects.csv id of what stands there, or nothing. Cell (col, row) is at world
+        /// (0.42 * col, 2 - 0.42 * row, 0) and map location (col, row). The hero title H is the
+        /// hero and his start, the checkpoint; each other title is built by its object type and
+        /// move type, given a new id, and added to its item dictionary and collision tree.
         /// </summary>
         public void ReadMap(ref Camera camera, Vector3 cameraLookAt, string file)
         {
+            DisplayManager.PowerUpItems = new Dictionary<int, IGameObject3D>();
+            DisplayManager.BadGuys = new Dictionary<int, IGameObject3D>();
+            DisplayManager.TotalPossiblePoints = 0;
+            try
+            {
+                using (CSVReader reader = new CSVReader(file))
+                {
+                    string[] fields;
+                    for (int row = 0; (fields = reader.GetCSVLine()) != null; row++)
+                    {
+                        for (int col = 0; col < fields.Length; col++)
+                        {
+                            if (!string.IsNullOrEmpty(fields[col]))
+                                AddMapItem(fields[col].Trim(), col, row);
+                        }
+                    }
+                }
+            }
+            catch (Exception) { }
+        }
+
+        public static Vector3 CellPosition(int col, int row)
+        {
+            return new Vector3(0.42f * col, 2f - 0.42f * row, 0f);
+        }
+
+        private void AddMapItem(string title, int col, int row)
+        {
+            Vector3 position = CellPosition(col, row);
+            int id = ++LevelController.MaxID;
+            ModelSettings model = DisplayManager.Models[title];
+
+            if (title == "H")
+            {
+                LevelController.Player = new Hero();
+                LevelController.Player.HeroInit(position, id, title);
+                DisplayManager.CheckPoint = position;
+                return;
+            }
+
+            switch (model.Type)
+            {
+                case ObjectType.PowerUp:
+                case ObjectType.RotateYKey:
+                case ObjectType.RotateYPoints:
+                    PowerUpTile powerUp = new PowerUpTile();
+                    powerUp.MapLocation = new Vector2(col, row);
+                    powerUp.InitializeData(position, id, 1f, title);
+                    DisplayManager.PowerUpItems.Add(id, powerUp);
+                    LevelController.CollisionTree.Add(new IdObject { Id = id, Rect = powerUp.Rect, Type = GroupType.PowerUps, Title = title });
+                    if (model.Type == ObjectType.RotateYKey)
+                        DisplayManager.KeyLocation = position;
+                    else if (model.PlatformMoveType != PlatformMoveType.Heart)
+                        DisplayManager.TotalPossiblePoints += (int)powerUp.Health;
+                    return;
+            }
+
+            switch (model.PlatformMoveType)
+            {
+                case PlatformMoveType.MoveHorizontal:
+                case PlatformMoveType.MoveWave:
+                case PlatformMoveType.MoveFish:
+                case PlatformMoveType.MoveFrog:
+                case PlatformMoveType.Follower:
+                case PlatformMoveType.MoveHorizontalShoot:
+                case PlatformMoveType.MoveVertical:
+                    if (model.Type != ObjectType.Other)
+                        break;
+                    // Walkers give 100 points when killed, shooters 200.
+                    AGameObject enemy;
+                    if (model.PlatformMoveType == PlatformMoveType.MoveHorizontalShoot || model.PlatformMoveType == PlatformMoveType.MoveVertical)
+                    {
+                        enemy = new ShooterBadGuy();
+                        DisplayManager.TotalPossiblePoints += 200;
+                    }
+                    else
+                    {
+                        enemy = new BadGuyWalk();
+                        DisplayManager.TotalPossiblePoints += 100;
+                    }
+                    enemy.MapLocation = new Vector2(col, row);
+                    enemy.InitializeData(position, id, 1f, title);
+                    DisplayManager.BadGuys.Add(id, enemy);
+                    LevelController.BadGuyCollisionTree.Add(new IdObject { Id = id, Rect = enemy.Rect, Type = GroupType.Moving, Title = title });
+                    return;
+            }
+
+            TextureTile tile = new TextureTile();
+            tile.MapLocation = new Vector2(col, row);
+            tile.InitializeData(position, id, 1f, title);
+            DisplayManager.GameItems.Add(id, tile);
+            LevelController.CollisionTree.Add(new IdObject { Id = id, Rect = tile.Rect, Type = GroupType.Normal, Title = title });
+            if (model.Type == ObjectType.Door)
+                DisplayManager.DoorLocation = position;
         }
 
         /// <summary>
-        /// Reads the background map into DisplayManager.BackgroundGameItems.
+        /// Reads the background map, a grid laid out as the level map, into
+        /// DisplayManager.BackgroundGameItems.
         /// </summary>
         public void ReadBackgrounds(string file, int level)
         {
+            try
+            {
+                using (CSVReader reader = new CSVReader(file))
+                {
+                    string[] fields;
+                    for (int row = 0; (fields = reader.GetCSVLine()) != null; row++)
+                    {
+                        for (int col = 0; col < fields.Length; col++)
+                        {
+                            if (string.IsNullOrEmpty(fields[col]))
+                                continue;
+                            BackgroundTextureTile background = new BackgroundTextureTile();
+                            background.MapLocation = new Vector2(col, row);
+                            background.InitializeData(CellPosition(col, row), ++LevelController.MaxID, 1f, fields[col].Trim());
+                            DisplayManager.BackgroundGameItems.Add(LevelController.MaxID, background);
+                        }
+                    }
+                }
+            }
+            catch (Exception) { }
         }
 
         /// <summary>

@@ -13,6 +13,18 @@ SPECIAL = {
     'Textures/grey': (1, 1, GREY),
     'CharacterAnimations/heroTestTexture': (320, 180, CLEAR),   # 40x60 frames, row 2, 8 frames
     'CharacterAnimations/heroWalkOfShame': (360, 60, CLEAR),    # 40x60 frames, row 0, 9 frames
+    # Sprite sheets of the texture table (LevelData/ModelData/Textures.csv), one flat colour each.
+    'Sprites/hero': (64, 64, (60, 90, 220, 255)),
+    'Sprites/parts': (160, 32, WHITE),                            # 5 columns of 32x32 body parts
+    'Sprites/fx': (32, 32, (255, 160, 40, 255)),
+    'Sprites/ground': (64, 64, GREY),
+    'Sprites/door': (64, 64, (140, 80, 30, 255)),
+    'Sprites/key': (64, 64, (255, 230, 0, 255)),
+    'Sprites/heart': (64, 64, (255, 90, 160, 255)),
+    'Sprites/coin': (64, 64, (230, 180, 20, 255)),
+    'Sprites/enemy': (64, 64, (220, 30, 30, 255)),
+    'Sprites/lava': (64, 64, (255, 70, 0, 255)),
+    'Sprites/checkpoint': (64, 64, (40, 200, 60, 255)),
 }
 TEXTURES = '''Backgrounds/sky15 CharacterAnimations/heroTestTexture CharacterAnimations/heroWalkOfShame
 Menu/AlmeVexStudiosLogo Menu/LoadingScreen Menu/SurvivalInstructions Menu/Unplugged Menu/con_top_persp1_settings
@@ -21,7 +33,8 @@ Menu/optionsBack Menu/titleLogo ScreenData/black ScreenData/white Textures/Heart
 Textures/LoadingBack Textures/aButton Textures/arrowDown Textures/arrowUp Textures/bButton Textures/buygame
 Textures/camera Textures/cloud Textures/compassTop Textures/face Textures/faceLrg Textures/flare Textures/flipmode
 Textures/grey Textures/hand Textures/keyIcon Textures/keyfinderback Textures/ring Textures/skull Textures/skullLrg
-Textures/spiral1 Textures/spiral2 Textures/spotlight Textures/trophy Textures/xButton'''.split()
+Textures/spiral1 Textures/spiral2 Textures/spotlight Textures/trophy Textures/xButton'''.split() + [
+    n for n in SPECIAL if n.startswith('Sprites/')]
 
 SOUNDS = '''changeGravity chosen clapping click coin evilLaugh finish fireball growl heartPickup heartbeat
 jump ouch stopit readySetGo recieve saw spawn springJump'''.split()
