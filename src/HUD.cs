@@ -1003,7 +1003,7 @@ namespace MysticMayhem
                 _isFlashing = false;
 
                 //start the sprite batch
-                DisplayManager.SpriteBatch.Begin(SpriteSortMode.Texture, BlendState.AlphaBlend, SamplerState.AnisotropicClamp, null, null);
+                DisplayManager.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.AnisotropicClamp, null, null);
 
                 // For the first 3 seconds a large face or skull grows by 0.15 per frame, up to a
                 // scale of about 30. A TempY of 1 picks the face, which is the same condition that
@@ -1213,16 +1213,12 @@ namespace MysticMayhem
             //data container for Survival data
             Settings.SaveDevice.SaveAsync(Settings.containerName, Settings.fileName_survivaldata, stream =>
             {
-                // The file is opened and rewritten on every call. A line is written only when the
-                // score beats the old high score.
+                // The file is opened and rewritten on every call, with the better of the two scores.
                 using (StreamWriter writer = new StreamWriter(stream))
                 {
                     //save the level statistics.
 
-                    if (currentScore > oldHighScore)
-                    {
-                        writer.WriteLine(DisplayManager.CurrentSurvivalScore.ToString(Settings.Culture.NumberFormat));
-                    }
+                    writer.WriteLine(Math.Max(currentScore, oldHighScore).ToString(Settings.Culture.NumberFormat));
                 }
             });
 

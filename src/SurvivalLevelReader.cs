@@ -6,6 +6,7 @@ using Microsoft.Xna.Framework.Content;
 using MysticMayhem.Input;
 using MysticMayhem.Objects;
 using MysticMayhem.Misc;
+using MysticMayhem.ObjectDataStorage;
 using MysticMayhem.RenderTargetAnimation;
 using System.Collections.Generic;
 
@@ -151,11 +152,78 @@ namespace MysticMayhem
         }
 
         /// <summary>
-        /// Reads the survival map: creates SurvivalLevelController.Player and fills the item
-        /// dictionaries and the controller's trees.
+        /// Reads the survival map, Content\LevelData\Survival\Map.csv: a grid like the level maps,
+        /// one row per map row, top first, each cell the Objects.csv id of what stands there or
+        /// nothing. Cell (col, row) is at world (0.42 * col, 2 - 0.42 * row, 0) and map location
+        /// (col, row). The title H is the hero; coins and points become power-ups, wind (FIN too)
+        /// and saws moving items, everything else a static tile, each with a new id and an entry
+        /// in the collision tree. The hero's light goes into the light tree.
         /// </summary>
         public void ReadSurvivalMap(ref Camera camera, Vector3 cameraLookAt)
         {
+            DisplayManager.PowerUpItems = new Dictionary<int, IGameObject3D>();
+            try
+            {
+                using (CSVReader reader = new CSVReader(DisplayManager.Content.RootDirectory + "\\LevelData\\Survival\\Map.csv"))
+                {
+                    string[] items;
+                    for (int row = 0; (items = reader.GetCSVLine()) != null; row++)
+                    {
+                        for (int col = 0; col < items.Length; col++)
+                        {
+                            if (!string.IsNullOrEmpty(items[col]))
+                                AddMapItem(items[col].Trim(), col, row);
+                        }
+                    }
+                }
+            }
+            catch (Exception)
+            {
+            }
+            SurvivalLevelController.LightTree.Add(SurvivalLevelController.Player.HeroLight);
+        }
+
+        private void AddMapItem(string title, int col, int row)
+        {
+            Vector3 position = new Vector3(0.42f * col, 2f - 0.42f * row, 0f);
+            int id = ++SurvivalLevelController.MaxID;
+
+            if (title == "H")
+            {
+                SurvivalLevelController.Player = new SurvivalHero();
+                SurvivalLevelController.Player.HeroInit(position, id, title);
+                return;
+            }
+
+            AGameObject item;
+            GroupType group;
+            switch (DisplayManager.Models[title].Type)
+            {
+                case ObjectType.PowerUp:
+                case ObjectType.RotateYPoints:
+                    item = new PowerUpTile();
+                    item.InitializeData(position, id, 1f, title);
+                    DisplayManager.PowerUpItems.Add(id, item);
+                    group = GroupType.PowerUps;
+                    break;
+                case ObjectType.Wind:
+                case ObjectType.RotateKill:
+                    ActionTile moving = new ActionTile();
+                    moving.InitializeData(position, id, title, true);
+                    DisplayManager.MovingGameItems.Add(id, moving);
+                    item = moving;
+                    group = GroupType.Moving;
+                    break;
+                default:
+                    item = new TextureTile();
+                    item.InitializeData(position, id, 1f, title);
+                    DisplayManager.GameItems.Add(id, item);
+                    group = GroupType.Normal;
+                    break;
+            }
+            // Set after InitializeData, which ActionTile ends with a placeholder rectangle.
+            item.MapLocation = new Vector2(col, row);
+            SurvivalLevelController.CollisionTree.Add(new IdObject { Id = id, Rect = item.Rect, Type = group, Title = title });
         }
 
         public void ReadBackgrounds()

@@ -13,6 +13,11 @@ SPECIAL = {
     'Textures/grey': (1, 1, GREY),
     'CharacterAnimations/heroTestTexture': (320, 180, CLEAR),   # 40x60 frames, row 2, 8 frames
     'CharacterAnimations/heroWalkOfShame': (360, 60, CLEAR),    # 40x60 frames, row 0, 9 frames
+    # Survival HUD: gravity arrows (drawn x3) and the result screen's growing skull / face.
+    'Textures/arrowUp': (16, 16, (150, 200, 255, 255)),
+    'Textures/arrowDown': (16, 16, WHITE),
+    'Textures/skullLrg': (16, 16, (220, 220, 220, 255)),
+    'Textures/faceLrg': (16, 16, (255, 200, 0, 255)),
     # Sprite sheets of the texture table (LevelData/ModelData/Textures.csv), one flat colour each.
     'Sprites/hero': (64, 64, (60, 90, 220, 255)),
     'Sprites/parts': (160, 32, WHITE),                            # 5 columns of 32x32 body parts
@@ -25,6 +30,11 @@ SPECIAL = {
     'Sprites/enemy': (64, 64, (220, 30, 30, 255)),
     'Sprites/lava': (64, 64, (255, 70, 0, 255)),
     'Sprites/checkpoint': (64, 64, (40, 200, 60, 255)),
+    'Sprites/points': (64, 64, (170, 60, 220, 255)),
+    'Sprites/spike': (64, 64, (200, 200, 230, 255)),
+    'Sprites/saw': (64, 64, (70, 70, 80, 255)),
+    'Sprites/wind': (64, 64, (120, 220, 255, 255)),
+    'Sprites/finish': (64, 64, (255, 255, 255, 255)),
 }
 TEXTURES = '''Backgrounds/sky15 CharacterAnimations/heroTestTexture CharacterAnimations/heroWalkOfShame
 Menu/AlmeVexStudiosLogo Menu/LoadingScreen Menu/SurvivalInstructions Menu/Unplugged Menu/con_top_persp1_settings
