@@ -1,7 +1,7 @@
 // Stands in for Microsoft.Xna.Framework.GamerServices (the console's sign-in, store and guide
 // services), which MonoGame lacks. Nobody is signed in, the game stays in trial mode, the store
-// and sign-in panes open nothing, and a message box is drawn by nobody but answered from the pads:
-// A picks the first button, B cancels.
+// opens nothing, and the sign-in pane and a message box are drawn by nobody but answered from the
+// pads: A picks the first button, B cancels.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -44,10 +44,11 @@ namespace Microsoft.Xna.Framework.GamerServices
         }
 
         /// <summary>
-        /// There is no sign-in service, so nothing opens and nobody signs in.
+        /// There is no sign-in service: the pane is open (IsVisible) until A or B, and nobody signs in.
         /// </summary>
         public static void ShowSignIn(int paneCount, bool onlineOnly)
         {
+            BeginShowMessageBox(null, null, null, 0, MessageBoxIcon.None, null, null);
         }
 
         /// <summary>
