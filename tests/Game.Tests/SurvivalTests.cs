@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using MysticMayhem;
@@ -225,6 +227,25 @@ namespace Game.Tests
             game.Press(Buttons.X, "permission error", () => game.Top() is Menu);
             Assert.Equal(5, game.Read(() => GameHarness.Private<int>(TopMenu(), "highlight")));
             Assert.Empty(game.Read(() => game.Display.GetScreens().OfType<SurvivalLevelController>().ToArray()));
+        }
+    }
+
+    /// <summary>
+    /// This class and the start tests each run a game of their own. SDL is made to reach GL
+    /// through EGL before any game starts: through GLX, the second game of the process crashes in
+    /// Mesa. SDL reads the process environment, which Environment.SetEnvironmentVariable does not
+    /// change on Linux.
+    /// </summary>
+    internal static class SecondGame
+    {
+        [DllImport("libc")]
+        private static extern int setenv(string name, string value, int overwrite);
+
+        [ModuleInitializer]
+        internal static void UseEgl()
+        {
+            if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
+                setenv("SDL_VIDEO_X11_FORCE_EGL", "1", 0);
         }
     }
 }
