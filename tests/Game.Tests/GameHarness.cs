@@ -50,10 +50,7 @@ namespace Game.Tests
         {
             try
             {
-                // As Program.Main. A game of an earlier class fixture leaves MonoGame's UI thread and
-                // the statics a game starts with behind: they are set as a new process has them.
-                typeof(Microsoft.Xna.Framework.Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetField("_mainThreadId", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, Environment.CurrentManagedThreadId);
-                DisplayManager.PreviousKeyStateMapping.Clear(); DisplayManager.OldKeyPressMapping.Clear(); DisplayManager.DeathMapping.Clear(); Settings.HasSelectedDevice = false; Settings.SaveDevice = null;
+                // As Program.Main.
                 using (Game1 game = new Game1())
                 {
                     game.Components.Add(new VirtualGamePad(game));
