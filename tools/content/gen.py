@@ -63,7 +63,7 @@ def xstr(s):   # .NET BinaryWriter string: 7-bit length + UTF-8 (all lengths her
 
 
 def xnb(readers, payload):   # DesktopGL, XNB version 5, uncompressed; root object uses reader 1
-    body = bytes([len(readers)]) + b''.join(xstr('Microsoft.Xna.Framework.Content.' + r) + struct.pack('<i', 0)
+    body = bytes([len(readers)]) + b''.join(xstr(r if ',' in r else 'Microsoft.Xna.Framework.Content.' + r) + struct.pack('<i', 0)
                                             for r in readers) + b'\0\1' + payload
     return b'XNBd\x05\0' + struct.pack('<i', 10 + len(body)) + body
 
@@ -82,3 +82,10 @@ for name in SOUNDS:
 song = xstr(SONG_FILE) + b'\2' + struct.pack('<i', SONG_MS)
 for name in SONGS:
     write('Audio/' + name + '.xnb', xnb(['SongReader', 'Int32Reader'], song))
+
+# Placeholder videos for the video stand-in (stubs/Video.cs): 3 s, 320x180, no picture.
+video = (b'\2' + xstr('video.wmv') + b'\3' + struct.pack('<i', 3000) + b'\3' + struct.pack('<i', 320)
+         + b'\3' + struct.pack('<i', 180) + b'\4' + struct.pack('<f', 30) + b'\3' + struct.pack('<i', 0))
+for name in ('MMIntroWithMusic', 'MMEndWithMusic'):
+    write('Intro/' + name + '.xnb', xnb(['Microsoft.Xna.Framework.Media.BlankVideoReader, Game', 'StringReader',
+                                         'Int32Reader', 'SingleReader'], video))
