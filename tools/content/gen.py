@@ -11,10 +11,15 @@ SPECIAL = {
     'ScreenData/black': (1, 1, BLACK),
     'ScreenData/white': (1, 1, WHITE),
     'Textures/grey': (1, 1, GREY),
+    'Textures/Heart': (6, 6, (255, 90, 160, 255)),                # HUD: one per 10 health
+    'Textures/keyIcon': (10, 10, (255, 230, 0, 255)),             # HUD: a key is held
+    'Textures/skull': (10, 10, WHITE),                            # HUD: beside the death count
     'CharacterAnimations/heroTestTexture': (320, 180, CLEAR),   # 40x60 frames, row 2, 8 frames
     'CharacterAnimations/heroWalkOfShame': (360, 60, CLEAR),    # 40x60 frames, row 0, 9 frames
     # Sprite sheets of the texture table (LevelData/ModelData/Textures.csv), one flat colour each.
-    'Sprites/hero': (64, 64, (60, 90, 220, 255)),
+    # The hero's box (55% of the frame height) must be at least as tall as a ground block's
+    # (0.42): the collision depth is measured between the boxes' top corners.
+    'Sprites/hero': (48, 80, (60, 90, 220, 255)),
     'Sprites/parts': (160, 32, WHITE),                            # 5 columns of 32x32 body parts
     'Sprites/fx': (32, 32, (255, 160, 40, 255)),
     'Sprites/ground': (64, 64, GREY),
