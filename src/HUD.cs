@@ -696,7 +696,7 @@ namespace MysticMayhem
             _isFlashing = false;
 
             //start the sprite batch
-            DisplayManager.SpriteBatch.Begin(SpriteSortMode.Texture, BlendState.AlphaBlend, SamplerState.AnisotropicClamp, null, null);
+            DisplayManager.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.AnisotropicClamp, null, null);
 
             //burst effect on screen.
             for (var i = 0; i < 128; i++)
