@@ -19,7 +19,7 @@ namespace Game.Tests
     /// </summary>
     [Collection("Game")]
     [TestCaseOrderer("Game.Tests.DeclarationOrder", "Game.Tests")]
-    public class StartTests : IClassFixture<GameHarness>
+    public partial class StartTests : IClassFixture<GameHarness>
     {
         private readonly GameHarness game;
 
@@ -218,15 +218,6 @@ namespace Game.Tests
             game.Do(() => game.Pad.Attach());
             game.Until("title list", () => game.Top() is Menu);
             Assert.Empty(game.Read(() => game.Display.GetScreens().OfType<ControllerUnplugged>().ToArray()));
-        }
-
-        [Fact]
-        public void J24_ExitQuitsTheProgram()
-        {
-            Select(MenuStates.Exit);
-            game.Do(() => game.Pad.SetButton(Buttons.A, true));
-            Assert.True(game.Ended.Wait(TimeSpan.FromSeconds(30)), "The game loop still runs.");
-            Assert.Null(game.RunError);
         }
     }
 }
