@@ -249,6 +249,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void J10_OnLevel2TheEnemyTakesTheLastHealthAndTheHeroComesBackAtTheStart()
+        {
+            Settle();
+            WalkTo(4.3f, "coins");
+            game.Do(() => Hero.Data.Health = 10);
+            Hold(Buttons.DPadRight, "death by the enemy", () => Hero.IsDead);
+            Assert.InRange(game.Read(() => Hero.Position.X), 4.3f, 7f);
+            game.Until("respawn", () => !Hero.IsDead, 600);
+            Assert.Equal(1, game.Read(() => DisplayManager.DeathMapping["hero"]));
+            Assert.Equal(LevelReader.CellPosition(4, 1).X, game.Read(() => Hero.Position.X));
+        }
+
+        [Fact]
         public void J12_StartPausesWithResumeRestartOptionsInstructionsCreditsAndQuit()
         {
             Settle();
