@@ -69,9 +69,7 @@ namespace Game.Tests
         private void HoldFrames(Buttons button, int frames)
         {
             int frame = 0;
-            game.Do(() => game.Pad.SetButton(button, true));
-            game.Until(button + " held", () => ++frame >= frames);
-            game.Do(() => game.Pad.SetButton(button, false));
+            Hold(button, button + " held", () => ++frame >= frames);
         }
 
         private void WalkTo(float x, string what)
@@ -126,6 +124,7 @@ namespace Game.Tests
             Assert.Equal(LevelReader.CellPosition(2, 2), game.Read(() => DisplayManager.DoorLocation));
             Assert.Equal(LevelReader.CellPosition(21, 2), game.Read(() => DisplayManager.KeyLocation));
             Assert.Equal(300, game.Read(() => DisplayManager.TotalPossiblePoints));
+            Assert.False(game.Read(() => DisplayManager.Models.ContainsKey("KEY FOUND")));
 
             // The door without the key warns.
             WalkTo(1.0f, "door");
@@ -158,6 +157,7 @@ namespace Game.Tests
             // The key: "KEY FOUND", and the HUD's key count.
             WalkTo(8.9f, "key");
             Assert.Single(game.Read(() => DisplayManager.Keys.ToArray()));
+            Assert.True(game.Read(() => DisplayManager.Models.ContainsKey("KEY FOUND")));
             Assert.Equal(LevelReader.CellPosition(18, 2), game.Read(() => DisplayManager.CheckPoint));
 
             // HUD: deaths, hearts (health / 10), score and the camera mode, which RT cycles.
