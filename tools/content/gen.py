@@ -11,6 +11,9 @@ SPECIAL = {
     'ScreenData/black': (1, 1, BLACK),
     'ScreenData/white': (1, 1, WHITE),
     'Textures/grey': (1, 1, GREY),
+    'Textures/Heart': (6, 6, (255, 90, 160, 255)),                # HUD: one per 10 health
+    'Textures/keyIcon': (10, 10, (255, 230, 0, 255)),             # HUD: a key is held
+    'Textures/skull': (10, 10, WHITE),                            # HUD: beside the death count
     'CharacterAnimations/heroTestTexture': (320, 180, CLEAR),   # 40x60 frames, row 2, 8 frames
     'CharacterAnimations/heroWalkOfShame': (360, 60, CLEAR),    # 40x60 frames, row 0, 9 frames
     # Survival HUD: gravity arrows (drawn x3) and the result screen's growing skull / face.
@@ -19,7 +22,9 @@ SPECIAL = {
     'Textures/skullLrg': (16, 16, (220, 220, 220, 255)),
     'Textures/faceLrg': (16, 16, (255, 200, 0, 255)),
     # Sprite sheets of the texture table (LevelData/ModelData/Textures.csv), one flat colour each.
-    'Sprites/hero': (64, 64, (60, 90, 220, 255)),
+    # The hero's box (55% of the frame height) must be at least as tall as a ground block's
+    # (0.42): the collision depth is measured between the boxes' top corners.
+    'Sprites/hero': (48, 80, (60, 90, 220, 255)),
     'Sprites/parts': (160, 32, WHITE),                            # 5 columns of 32x32 body parts
     'Sprites/fx': (32, 32, (255, 160, 40, 255)),
     'Sprites/ground': (64, 64, GREY),
@@ -73,7 +78,7 @@ def xstr(s):   # .NET BinaryWriter string: 7-bit length + UTF-8 (all lengths her
 
 
 def xnb(readers, payload):   # DesktopGL, XNB version 5, uncompressed; root object uses reader 1
-    body = bytes([len(readers)]) + b''.join(xstr('Microsoft.Xna.Framework.Content.' + r) + struct.pack('<i', 0)
+    body = bytes([len(readers)]) + b''.join(xstr(r if ',' in r else 'Microsoft.Xna.Framework.Content.' + r) + struct.pack('<i', 0)
                                             for r in readers) + b'\0\1' + payload
     return b'XNBd\x05\0' + struct.pack('<i', 10 + len(body)) + body
 
@@ -92,3 +97,10 @@ for name in SOUNDS:
 song = xstr(SONG_FILE) + b'\2' + struct.pack('<i', SONG_MS)
 for name in SONGS:
     write('Audio/' + name + '.xnb', xnb(['SongReader', 'Int32Reader'], song))
+
+# Placeholder videos for the video stand-in (stubs/Video.cs): 3 s, 320x180, no picture.
+video = (b'\2' + xstr('video.wmv') + b'\3' + struct.pack('<i', 3000) + b'\3' + struct.pack('<i', 320)
+         + b'\3' + struct.pack('<i', 180) + b'\4' + struct.pack('<f', 30) + b'\3' + struct.pack('<i', 0))
+for name in ('MMIntroWithMusic', 'MMEndWithMusic'):
+    write('Intro/' + name + '.xnb', xnb(['Microsoft.Xna.Framework.Media.BlankVideoReader, Game', 'StringReader',
+                                         'Int32Reader', 'SingleReader'], video))
