@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
-using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using MysticMayhem;
@@ -13,20 +11,13 @@ namespace Game.Tests
 {
     /// <summary>
     /// Survival mode (jobs J16, J20, J21) on the running game, one step after the other: each test
-    /// goes on from where the one before left the game.
+    /// goes on from where the one before left the game. They are part of StartTests, whose one game
+    /// they share, and run after its tests and before the adventure ones (this file is compiled
+    /// between StartTests.cs and TitleToSavedResultTests.cs); they end on the title list.
     /// </summary>
-    [Collection("Game")]
-    [TestCaseOrderer("Game.Tests.DeclarationOrder", "Game.Tests")]
-    public class SurvivalTests : IClassFixture<GameHarness>
+    public partial class StartTests
     {
-        private readonly GameHarness game;
-
-        public SurvivalTests(GameHarness game)
-        {
-            this.game = game;
-        }
-
-        private static SurvivalHero Hero
+        private static SurvivalHero Runner
         {
             get { return SurvivalLevelController.Player; }
         }
@@ -70,28 +61,24 @@ namespace Game.Tests
         /// </summary>
         private void Revive(Vector3 position)
         {
-            game.Do(() => Hero.HeroInit(position, Hero.ID, "H"));
+            game.Do(() => Runner.HeroInit(position, Runner.ID, "H"));
         }
 
         private void Kill(IGameObject3D hazard, Vector3 offset)
         {
             Revive(hazard.Position + offset);
-            game.Until(hazard.Title + " kills", () => Hero.IsDead, 60);
+            game.Until(hazard.Title + " kills", () => Runner.IsDead, 60);
         }
 
         [Fact]
         public void J16a_TheMapIsReadReadySetGoSlidesInTheHeroRunsRightAndAFliesUp()
         {
-            game.Until("title", () => game.Top() is Menu, 3000);
-            Vector3 readyStart = Vector3.Zero;
-            game.Press(Buttons.Start, "title list", () => TopMenu().GetCurrentState() != MenuStates.Start);
-            game.Until("save device", () => Settings.HasSelectedDevice);
-            game.Press(Buttons.DPadDown, "survival entry", () => TopMenu().GetCurrentState() == MenuStates.SurvivalMode);
+            Select(MenuStates.SurvivalMode);
             game.Press(Buttons.A, "survival", () => game.Top() is SurvivalLevelController);
             SurvivalLevelController level = (SurvivalLevelController)game.Read(() => game.Top());
 
             // The map: the hero on cell (3, 10), tiles, pick-ups and moving items in their trees.
-            Assert.Equal(new Vector3(0.42f * 3, 2f - 0.42f * 10, 0f), game.Read(() => Hero.Data.StartPosition));
+            Assert.Equal(new Vector3(0.42f * 3, 2f - 0.42f * 10, 0f), game.Read(() => Runner.Data.StartPosition));
             Assert.Equal(new[] { "LV", "P", "SP" }, game.Read(() => DisplayManager.GameItems.Values.Select(x => x.Title).Distinct().OrderBy(x => x).ToArray()));
             Assert.Equal(new[] { "C", "PT" }, game.Read(() => DisplayManager.PowerUpItems.Values.Select(x => x.Title).Distinct().OrderBy(x => x).ToArray()));
             Assert.Equal(new[] { "FIN", "SA", "WI" }, game.Read(() => DisplayManager.MovingGameItems.Values.Select(x => x.Title).Distinct().OrderBy(x => x).ToArray()));
@@ -100,20 +87,20 @@ namespace Game.Tests
             Assert.Single(game.Read(() => SurvivalLevelController.LightTree.ToArray()));
 
             // "Ready" slides in while the hero waits; then he runs right by himself.
-            readyStart = game.Read(() => GameHarness.Private<GameObject3D>(level, "_readyDisplay").Position);
+            Vector3 readyStart = game.Read(() => GameHarness.Private<GameObject3D>(level, "_readyDisplay").Position);
             game.Until("ready slides", () => GameHarness.Private<GameObject3D>(level, "_readyDisplay").Position.X > readyStart.X + 5);
-            Vector3 start = game.Read(() => Hero.Position);
-            Assert.Equal(start.X, game.Read(() => Hero.Data.StartPosition.X));
+            Vector3 start = game.Read(() => Runner.Position);
+            Assert.Equal(start.X, game.Read(() => Runner.Data.StartPosition.X));
             game.Until("intro", () => SurvivalLevelController.HasIntroPlayed, 600);
-            game.Until("runs right", () => Hero.Position.X > start.X + 0.5, 120);
+            game.Until("runs right", () => Runner.Position.X > start.X + 0.5, 120);
 
             // Holding A flies up, letting go drops.
-            float y = game.Read(() => Hero.Position.Y);
+            float y = game.Read(() => Runner.Position.Y);
             game.Do(() => game.Pad.SetButton(Buttons.A, true));
-            game.Until("flies up", () => Hero.Position.Y > y + 0.3, 60);
+            game.Until("flies up", () => Runner.Position.Y > y + 0.3, 60);
             game.Do(() => game.Pad.SetButton(Buttons.A, false));
-            float top = game.Read(() => Hero.Position.Y);
-            game.Until("drops", () => Hero.Position.Y < top - 0.2, 60);
+            float top = game.Read(() => Runner.Position.Y);
+            game.Until("drops", () => Runner.Position.Y < top - 0.2, 60);
         }
 
         [Fact]
@@ -123,7 +110,7 @@ namespace Game.Tests
             {
                 IGameObject3D item = First(DisplayManager.PowerUpItems, title);
                 decimal before = DisplayManager.CurrentSurvivalScore;
-                game.Do(() => Hero.Position = item.Position);
+                game.Do(() => Runner.Position = item.Position);
                 game.Until(title + " taken", () => item.IsFinallyDead, 30);
                 Assert.Equal(before + 100, DisplayManager.CurrentSurvivalScore);
             }
@@ -134,16 +121,16 @@ namespace Game.Tests
         {
             IGameObject3D[] walls = game.Read(() => DisplayManager.MovingGameItems.Values.Where(x => x.Title == "WI").GroupBy(x => x.Position.X).OrderBy(x => x.Key).Select(x => x.First()).ToArray());
             Assert.Equal(GravityMode.Down, DisplayManager.GravityMode);
-            game.Do(() => Hero.Position = walls[0].Position);
+            game.Do(() => Runner.Position = walls[0].Position);
             game.Until("gravity up", () => DisplayManager.GravityMode == GravityMode.Up, 30);
             Assert.True(SurvivalLevelController.IsChangingGravity);
 
             // Still in the wind: no flip back while the change lasts (one second).
-            game.Until("a while in the wind", () => { Hero.Position = walls[0].Position; return SurvivalLevelController.ChangeGravityCounter > TimeSpan.FromSeconds(0.5); });
+            game.Until("a while in the wind", () => { Runner.Position = walls[0].Position; return SurvivalLevelController.ChangeGravityCounter > TimeSpan.FromSeconds(0.5); });
             Assert.Equal(GravityMode.Up, DisplayManager.GravityMode);
             game.Until("change over", () => !SurvivalLevelController.IsChangingGravity, 90);
 
-            game.Do(() => Hero.Position = walls[1].Position);
+            game.Do(() => Runner.Position = walls[1].Position);
             game.Until("gravity down", () => DisplayManager.GravityMode == GravityMode.Down, 30);
         }
 
@@ -154,7 +141,7 @@ namespace Game.Tests
             Kill(First(DisplayManager.GameItems, "SP"), new Vector3(0, onTop, 0));
             Kill(First(DisplayManager.GameItems.Where(x => x.Value.Position.Y < 0).ToDictionary(x => x.Key, x => x.Value), "LV"), new Vector3(0, onTop, 0));
             Kill(First(DisplayManager.MovingGameItems, "SA"), Vector3.Zero);
-            Assert.False(game.Read(() => Hero.IsComplete));
+            Assert.False(game.Read(() => Runner.IsComplete));
         }
 
         [Fact]
@@ -162,10 +149,10 @@ namespace Game.Tests
         {
             decimal before = DisplayManager.CurrentSurvivalScore;
             Revive(First(DisplayManager.MovingGameItems, "FIN").Position);
-            game.Until("finish", () => Hero.IsComplete, 30);
+            game.Until("finish", () => Runner.IsComplete, 30);
             Assert.Equal(before + 50000, DisplayManager.CurrentSurvivalScore);
-            Assert.True(game.Read(() => Hero.IsFinallyDead && Hero.TempY == 1f));
-            game.Until("frames at the finish", () => Hero.Data.DeadCounter > TimeSpan.FromSeconds(1));
+            Assert.True(game.Read(() => Runner.IsFinallyDead && Runner.TempY == 1f));
+            game.Until("frames at the finish", () => Runner.Data.DeadCounter > TimeSpan.FromSeconds(1));
             Assert.Equal(before + 50000, DisplayManager.CurrentSurvivalScore);
         }
 
@@ -174,7 +161,7 @@ namespace Game.Tests
         {
             SurvivalLevelController level = (SurvivalLevelController)game.Read(() => game.Top());
             decimal score = DisplayManager.CurrentSurvivalScore;
-            game.Until("result screen", () => Hero.QueueReset && Settings.IsSaved, 600);
+            game.Until("result screen", () => Runner.QueueReset && Settings.IsSaved, 600);
             HUD hud = SurvivalLevelController.Hud;
             Assert.Equal(score, GameHarness.Private<decimal>(hud, "_tempSurvivalScore"));
             Assert.True(hud._isSavable, "NEW HIGH SCORE!!");
@@ -208,7 +195,7 @@ namespace Game.Tests
 
             string high = SavedHighScore();
             Kill(First(DisplayManager.GameItems, "SP"), new Vector3(0, 0.41f, 0));
-            game.Until("result screen", () => Hero.QueueReset && Settings.IsSaved, 600);
+            game.Until("result screen", () => Runner.QueueReset && Settings.IsSaved, 600);
             Assert.False(SurvivalLevelController.Hud._isSavable, "FAIL!!");
             Assert.Equal(high, SavedHighScore());
 
@@ -222,30 +209,15 @@ namespace Game.Tests
         {
             Enter();
             Kill(First(DisplayManager.GameItems, "SP"), new Vector3(0, 0.41f, 0));
-            game.Until("result screen", () => Hero.QueueReset && Settings.IsSaved, 600);
+            game.Until("result screen", () => Runner.QueueReset && Settings.IsSaved, 600);
             game.Do(() => SurvivalLevelController.FinishCounter = TimeSpan.FromSeconds(5.5));
             game.Press(Buttons.X, "permission error", () => game.Top() is Menu);
             Assert.Equal(5, game.Read(() => GameHarness.Private<int>(TopMenu(), "highlight")));
             Assert.Empty(game.Read(() => game.Display.GetScreens().OfType<SurvivalLevelController>().ToArray()));
-        }
-    }
 
-    /// <summary>
-    /// This class and the start tests each run a game of their own. SDL is made to reach GL
-    /// through EGL before any game starts: through GLX, the second game of the process crashes in
-    /// Mesa. SDL reads the process environment, which Environment.SetEnvironmentVariable does not
-    /// change on Linux.
-    /// </summary>
-    internal static class SecondGame
-    {
-        [DllImport("libc")]
-        private static extern int setenv(string name, string value, int overwrite);
-
-        [ModuleInitializer]
-        internal static void UseEgl()
-        {
-            if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
-                setenv("SDL_VIDEO_X11_FORCE_EGL", "1", 0);
+            game.Press(Buttons.B, "Press Start", () => TopMenu().GetCurrentState() == MenuStates.Start);
+            game.Press(Buttons.Start, "title list", () => TopMenu().GetCurrentState() != MenuStates.Start);
+            Assert.Single(game.Read(() => game.Display.GetScreens()));
         }
     }
 }
