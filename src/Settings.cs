@@ -78,14 +78,14 @@ namespace MysticMayhem
         }
 
         /// <summary>
-        /// Solid things the hero stands on, climbs, walks into or is stopped by. Pick-ups, text,
-        /// triggers, wind and backgrounds only take effect on touch and never move the hero.
+        /// Solid things the hero stands on, climbs, walks into or is stopped by: the walkable
+        /// platforms and the ladders, doors, checkpoints, lava, spikes and pendulums. Pick-ups,
+        /// text, triggers, wind and backgrounds only take effect on touch and never move the hero.
         /// </summary>
         public static bool IsAlterHeroPosoitionItem(ObjectType type)
         {
             switch (type)
             {
-                case ObjectType.Player:
                 case ObjectType.Ladder:
                 case ObjectType.Door:
                 case ObjectType.CheckPoint:
@@ -93,44 +93,24 @@ namespace MysticMayhem
                 case ObjectType.InvisibleLava:
                 case ObjectType.PlatformSpikes:
                 case ObjectType.PlatformSpikesLeft:
-                case ObjectType.PlatformSpikesRight:
-                case ObjectType.MovePlatformX:
-                case ObjectType.MovePlatformY:
-                case ObjectType.UserMovePlatformLeft:
-                case ObjectType.UserMovePlatformRight:
-                case ObjectType.Rotate:
                 case ObjectType.RotatePendKill:
-                case ObjectType.StaticShooter:
                     return true;
                 default:
-                    return false;
+                    return IsWalkablePlatform(type);
             }
         }
 
         /// <summary>
-        /// Surfaces the hero can land and walk on: blocks and platforms. Spikes that face up kill,
-        /// and those that face left hurt, so neither is listed.
+        /// Surfaces the hero can land and walk on: the walls, and spikes that face right. Spikes
+        /// that face up kill, and those that face left hurt, so neither is listed.
         /// </summary>
         public static bool IsWalkablePlatform(ObjectType type)
         {
-            switch (type)
-            {
-                case ObjectType.Player:
-                case ObjectType.PlatformSpikesRight:
-                case ObjectType.MovePlatformX:
-                case ObjectType.MovePlatformY:
-                case ObjectType.UserMovePlatformLeft:
-                case ObjectType.UserMovePlatformRight:
-                case ObjectType.Rotate:
-                case ObjectType.StaticShooter:
-                    return true;
-                default:
-                    return false;
-            }
+            return type == ObjectType.PlatformSpikesRight || IsColliablePlatform(type);
         }
 
         /// <summary>
-        /// Objects that act as a wall from the side.
+        /// Objects that act as a wall from the side: blocks and platforms.
         /// </summary>
         public static bool IsColliablePlatform(ObjectType type)
         {
