@@ -220,6 +220,16 @@ namespace MysticMayhem
                 return;
             }
 
+            // The boss title B1 is the level's boss; its death gives 100000 points.
+            if (title == "B1")
+            {
+                LevelController.Boss = new Boss1();
+                LevelController.Boss.MapLocation = new Vector2(col, row);
+                LevelController.Boss.InitializeData(position, id, 1f, title);
+                DisplayManager.TotalPossiblePoints += 100000;
+                return;
+            }
+
             switch (model.Type)
             {
                 case ObjectType.PowerUp:

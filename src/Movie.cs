@@ -48,7 +48,7 @@ namespace MysticMayhem
             {
                 // Skipping stops playback and moves on at once rather than waiting for Update to
                 // see the stopped player.
-                player.Stop();
+                player?.Stop();
                 OnVideoComplete();
             }
         }
@@ -202,10 +202,12 @@ namespace MysticMayhem
 
                     DisplayManager.AddScreen(menu);
                 }
-
-                // Reached in every branch once the next screen or loading has been set up.
-                DisplayManager.RemoveScreen(this);
+                checkLoaded = true;
             }
+
+            // Reached in every branch once the next screen or loading has been set up; also on a
+            // later call, for a screen that completed in its LoadContent before it was added.
+            DisplayManager.RemoveScreen(this);
         }
 
     }
