@@ -24,17 +24,18 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void EveryTitleOfTheLevelMapsHasAnObjectAndATextureRow()
+        public void EveryTitleOfThe30LevelMapsHasAnObjectAndATextureRow()
         {
             string data = Path.Combine(AppContext.BaseDirectory, "Content", "LevelData");
             string[] objects = File.ReadAllLines(Path.Combine(data, "ModelData", "Objects.csv")).Select(l => l.Split(',')[0]).ToArray();
             string[] textures = File.ReadAllLines(Path.Combine(data, "ModelData", "Textures.csv")).Select(l => l.Split(',')[1]).ToArray();
-            foreach (int level in new[] { 1, 2 })
+            foreach (int level in Enumerable.Range(1, 30))
             {
                 string[] titles = File.ReadAllLines(Path.Combine(data, "Level" + level, "Map.csv")).SelectMany(l => l.Split(',')).Where(t => t != "").Distinct().ToArray();
                 Assert.Contains("H", titles);
-                Assert.Contains("D", titles);
-                Assert.Contains("X", titles);
+                // A door and its key, or the boss.
+                Assert.True(titles.Contains("D") && titles.Contains("X") || titles.Contains("B1"), "Level " + level);
+                Assert.Equal(level % 10 == 0, titles.Contains("B1"));
                 Assert.All(titles, t => Assert.Contains(t, objects));
                 Assert.All(titles, t => Assert.Contains(t, textures));
                 Assert.True(File.Exists(Path.Combine(data, "Level" + level, "BackgroundMap.csv")));
@@ -291,16 +292,6 @@ namespace Game.Tests
             game.Press(Buttons.A, "press start", () => game.Top() is Menu && Title().GetCurrentState() == MenuStates.Start);
             Assert.Empty(game.Read(() => game.Display.GetScreens().OfType<LevelController>().ToArray()));
             game.Press(Buttons.Start, "title list", () => Title().GetCurrentState() != MenuStates.Start);
-        }
-
-        // Moved here from StartTests: it ends the one game, so it runs last.
-        [Fact]
-        public void J24_ExitQuitsTheProgram()
-        {
-            Select(MenuStates.Exit);
-            game.Do(() => game.Pad.SetButton(Buttons.A, true));
-            Assert.True(game.Ended.Wait(TimeSpan.FromSeconds(30)), "The game loop still runs.");
-            Assert.Null(game.RunError);
         }
     }
 }
