@@ -246,13 +246,15 @@ namespace Game.Tests
             Settle();
 
             // The hit window: a hit costs 10, a second one while the boss flashes costs nothing.
+            // (Put on the boss above the ground, which would take the shot first.)
+            game.Until("boss above the ground", () => Boss.Position.Y > 1.4f);
             game.Do(() => ShotOnTheBoss());
             game.Until("first hit", () => Boss.Health == 90);
             Assert.True(game.Read(() => Boss.Data.IsHit));
             Projectile second = game.Read(() => ShotOnTheBoss());
             game.Until("second shot spent", () => second.IsFinallyDead);
             Assert.Equal(90, game.Read(() => Boss.Health));
-            game.Until("end of the flash", () => !Boss.Data.IsHit);
+            game.Until("end of the flash", () => !Boss.Data.IsHit && Boss.Position.Y > 1.4f);
             game.Do(() => ShotOnTheBoss());
             game.Until("third hit", () => Boss.Health == 80);
 
