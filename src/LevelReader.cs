@@ -183,6 +183,15 @@ namespace MysticMayhem
             DisplayManager.PowerUpItems = new Dictionary<int, IGameObject3D>();
             DisplayManager.BadGuys = new Dictionary<int, IGameObject3D>();
             DisplayManager.TotalPossiblePoints = 0;
+            ReadGrid(file, AddMapItem);
+        }
+
+        /// <summary>
+        /// Reads a map grid and hands each filled cell's trimmed title, column and row to addCell.
+        /// A failure ends the read, as in the other tables.
+        /// </summary>
+        public static void ReadGrid(string file, Action<string, int, int> addCell)
+        {
             try
             {
                 using (CSVReader reader = new CSVReader(file))
@@ -193,7 +202,7 @@ namespace MysticMayhem
                         for (int col = 0; col < fields.Length; col++)
                         {
                             if (!string.IsNullOrEmpty(fields[col]))
-                                AddMapItem(fields[col].Trim(), col, row);
+                                addCell(fields[col].Trim(), col, row);
                         }
                     }
                 }
@@ -292,26 +301,13 @@ namespace MysticMayhem
         /// </summary>
         public void ReadBackgrounds(string file, int level)
         {
-            try
+            ReadGrid(file, (title, col, row) =>
             {
-                using (CSVReader reader = new CSVReader(file))
-                {
-                    string[] fields;
-                    for (int row = 0; (fields = reader.GetCSVLine()) != null; row++)
-                    {
-                        for (int col = 0; col < fields.Length; col++)
-                        {
-                            if (string.IsNullOrEmpty(fields[col]))
-                                continue;
-                            BackgroundTextureTile background = new BackgroundTextureTile();
-                            background.MapLocation = new Vector2(col, row);
-                            background.InitializeData(CellPosition(col, row), ++LevelController.MaxID, 1f, fields[col].Trim());
-                            DisplayManager.BackgroundGameItems.Add(LevelController.MaxID, background);
-                        }
-                    }
-                }
-            }
-            catch (Exception) { }
+                BackgroundTextureTile background = new BackgroundTextureTile();
+                background.MapLocation = new Vector2(col, row);
+                background.InitializeData(CellPosition(col, row), ++LevelController.MaxID, 1f, title);
+                DisplayManager.BackgroundGameItems.Add(LevelController.MaxID, background);
+            });
         }
 
         /// <summary>

@@ -162,30 +162,13 @@ namespace MysticMayhem
         public void ReadSurvivalMap(ref Camera camera, Vector3 cameraLookAt)
         {
             DisplayManager.PowerUpItems = new Dictionary<int, IGameObject3D>();
-            try
-            {
-                using (CSVReader reader = new CSVReader(DisplayManager.Content.RootDirectory + "\\LevelData\\Survival\\Map.csv"))
-                {
-                    string[] items;
-                    for (int row = 0; (items = reader.GetCSVLine()) != null; row++)
-                    {
-                        for (int col = 0; col < items.Length; col++)
-                        {
-                            if (!string.IsNullOrEmpty(items[col]))
-                                AddMapItem(items[col].Trim(), col, row);
-                        }
-                    }
-                }
-            }
-            catch (Exception)
-            {
-            }
+            LevelReader.ReadGrid(DisplayManager.Content.RootDirectory + "\\LevelData\\Survival\\Map.csv", AddMapItem);
             SurvivalLevelController.LightTree.Add(SurvivalLevelController.Player.HeroLight);
         }
 
         private void AddMapItem(string title, int col, int row)
         {
-            Vector3 position = new Vector3(0.42f * col, 2f - 0.42f * row, 0f);
+            Vector3 position = LevelReader.CellPosition(col, row);
             int id = ++SurvivalLevelController.MaxID;
 
             if (title == "H")
