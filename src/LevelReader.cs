@@ -245,10 +245,7 @@ namespace MysticMayhem
                 case ObjectType.RotateYKey:
                 case ObjectType.RotateYPoints:
                     PowerUpTile powerUp = new PowerUpTile();
-                    powerUp.MapLocation = new Vector2(col, row);
-                    powerUp.InitializeData(position, id, 1f, title);
-                    DisplayManager.PowerUpItems.Add(id, powerUp);
-                    LevelController.CollisionTree.Add(new IdObject { Id = id, Rect = powerUp.Rect, Type = GroupType.PowerUps, Title = title });
+                    Place(powerUp, title, col, row, id, DisplayManager.PowerUpItems, LevelController.CollisionTree, GroupType.PowerUps);
                     if (model.Type == ObjectType.RotateYKey)
                         DisplayManager.KeyLocation = position;
                     else if (model.PlatformMoveType != PlatformMoveType.Heart)
@@ -279,20 +276,25 @@ namespace MysticMayhem
                         enemy = new BadGuyWalk();
                         DisplayManager.TotalPossiblePoints += 100;
                     }
-                    enemy.MapLocation = new Vector2(col, row);
-                    enemy.InitializeData(position, id, 1f, title);
-                    DisplayManager.BadGuys.Add(id, enemy);
-                    LevelController.BadGuyCollisionTree.Add(new IdObject { Id = id, Rect = enemy.Rect, Type = GroupType.Moving, Title = title });
+                    Place(enemy, title, col, row, id, DisplayManager.BadGuys, LevelController.BadGuyCollisionTree, GroupType.Moving);
                     return;
             }
 
-            TextureTile tile = new TextureTile();
-            tile.MapLocation = new Vector2(col, row);
-            tile.InitializeData(position, id, 1f, title);
-            DisplayManager.GameItems.Add(id, tile);
-            LevelController.CollisionTree.Add(new IdObject { Id = id, Rect = tile.Rect, Type = GroupType.Normal, Title = title });
+            Place(new TextureTile(), title, col, row, id, DisplayManager.GameItems, LevelController.CollisionTree, GroupType.Normal);
             if (model.Type == ObjectType.Door)
                 DisplayManager.DoorLocation = position;
+        }
+
+        /// <summary>
+        /// Builds item in its cell and adds it to its dictionary and collision tree. The map
+        /// location comes first, since Initialize makes the rectangle from it.
+        /// </summary>
+        private static void Place(AGameObject item, string title, int col, int row, int id, Dictionary<int, IGameObject3D> items, QuadTree<IdObject> tree, GroupType group)
+        {
+            item.MapLocation = new Vector2(col, row);
+            item.InitializeData(CellPosition(col, row), id, 1f, title);
+            items.Add(id, item);
+            tree.Add(new IdObject { Id = id, Rect = item.Rect, Type = group, Title = title });
         }
 
         /// <summary>
