@@ -1363,7 +1363,7 @@ namespace MysticMayhem
                             using (StreamWriter writer = new StreamWriter(stream))
                             {
                                 //save the level statistics.
-                                data.ForEach(d => writer.WriteLine(String.Format("{0: MM-dd-yyyy hh:mm:ss}", d.scoreDate) + "|" + d.levelNumber + "|" + d.rating + "|" + d.scorePercent.ToString(Settings.Culture.NumberFormat)
+                                data.ForEach(d => writer.WriteLine(String.Format("{0: MM-dd-yyyy HH:mm:ss}", d.scoreDate) + "|" + d.levelNumber + "|" + d.rating + "|" + d.scorePercent.ToString(Settings.Culture.NumberFormat)
                                     + "|" + d.levelScore.ToString(Settings.Culture.NumberFormat)));
                             }
                         });

@@ -1141,11 +1141,9 @@ namespace MysticMayhem
                                                 Color.White,
                                                 1f,
                                                 Vector2.Zero);
-                    // hh is a 12-hour clock with no AM/PM marker, so morning and evening times
-                    // look the same.
                     Util.DrawShadowText(DisplayManager.SpriteBatch,
                                                 _sfLrg,
-                                                "   " + String.Format("{0:MM-dd-yyyy hh:mm:ss}", levels[highlight].scoreDate),
+                                                "   " + String.Format("{0:MM-dd-yyyy HH:mm:ss}", levels[highlight].scoreDate),
                                                 new Vector2(safeArea.Right - 350, Game1.Graphics.GraphicsDevice.Viewport.Height * 0.5f + 120),
                                                 Color.Black,
                                                 Color.LightBlue,

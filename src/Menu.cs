@@ -390,10 +390,11 @@ namespace MysticMayhem
                         
                     }
 
-                    // B on "Are You Sure?" goes back to the adventure resume list.
+                    // B on "Are You Sure?" goes back to the resume list that led there.
                     if (highlight == 4 && currentPress == ButtonMap.B)
                     {
-                        SetResumeState();
+                        highlight = previousState;
+                        subhighlight = 0;
                     }
 
 

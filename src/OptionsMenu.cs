@@ -411,12 +411,10 @@ namespace MysticMayhem
                     Vector2 origin = new Vector2(_sfLrg.MeasureString(message).X / 2,
                                                  _sfLrg.MeasureString(message).Y / 2);
 
-                    // Draws the music volume in black on black, not the message text; only the
-                    // origin is measured from the message.
-                    Util.DrawShadowText(DisplayManager.SpriteBatch, _sfLrg, Settings.MusicVolume.ToString(),
+                    Util.DrawShadowText(DisplayManager.SpriteBatch, _sfLrg, message,
                                         new Vector2(
                                             670,
-                                            400 + 30*selectStates[highlight].Count()), Color.Black, Color.Black, 1,
+                                            400 + 30*selectStates[highlight].Count()), Color.Black, Color.White, 1,
                                         origin);
                 }
 

@@ -1,12 +1,11 @@
 // Stands in for Microsoft.Xna.Framework.GamerServices (the console's sign-in, store and guide
 // services), which MonoGame lacks. Nobody is signed in, the game stays in trial mode, the store
 // opens nothing, and the sign-in pane and a message box are drawn by nobody but answered from the
-// pads: A picks the first button, B cancels.
+// controller stand-in (VirtualGamePad) when A or B is let go: A picks the first button, B cancels.
 using System;
 using System.Collections.Generic;
 using System.Threading;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Input;
 
 namespace Microsoft.Xna.Framework.GamerServices
 {
@@ -22,6 +21,7 @@ namespace Microsoft.Xna.Framework.GamerServices
     {
         private static MessageBoxResult openBox;
         private static bool waitingForRelease;
+        private static bool aHeld, bHeld;
 
         /// <summary>
         /// True: the game has not been bought. Only a test sets it (the setter is internal).
@@ -52,7 +52,7 @@ namespace Microsoft.Xna.Framework.GamerServices
         }
 
         /// <summary>
-        /// Opens a box that GamerServicesComponent answers from the pads; title and text are not shown.
+        /// Opens a box that the controller stand-in answers; title and text are not shown.
         /// </summary>
         public static IAsyncResult BeginShowMessageBox(string title, string text, IEnumerable<string> buttons,
             int focusButton, MessageBoxIcon icon, AsyncCallback callback, object state)
@@ -77,25 +77,26 @@ namespace Microsoft.Xna.Framework.GamerServices
         }
 
         /// <summary>
-        /// Called every frame with whether A and B are down on any pad.
+        /// Called every frame while a box is open with whether A and B are down; answers when they
+        /// are let go, so the answering press never reaches a screen.
         /// </summary>
         internal static void Poll(bool aDown, bool bDown)
         {
-            if (openBox == null)
-                return;
-
             if (waitingForRelease)
             {
                 waitingForRelease = aDown || bDown;
                 return;
             }
 
-            if (!aDown && !bDown)
+            aHeld |= aDown;
+            bHeld |= bDown;
+            if (aDown || bDown || !(aHeld || bHeld))
                 return;
 
             MessageBoxResult box = openBox;
             openBox = null;
-            box.Complete(aDown ? 0 : (int?)null);
+            box.Complete(aHeld ? 0 : (int?)null);
+            aHeld = bHeld = false;
         }
 
         private sealed class MessageBoxResult : IAsyncResult
@@ -127,27 +128,13 @@ namespace Microsoft.Xna.Framework.GamerServices
     }
 
     /// <summary>
-    /// Reads pads One to Four each frame and answers an open message box.
+    /// The game registers it; the controller stand-in answers an open message box.
     /// </summary>
     public class GamerServicesComponent : GameComponent
     {
         public GamerServicesComponent(Game game)
             : base(game)
         {
-        }
-
-        public override void Update(GameTime gameTime)
-        {
-            bool aDown = false;
-            bool bDown = false;
-            for (PlayerIndex i = PlayerIndex.One; i <= PlayerIndex.Four; i++)
-            {
-                GamePadState pad = GamePad.GetState(i);
-                aDown |= pad.Buttons.A == ButtonState.Pressed;
-                bDown |= pad.Buttons.B == ButtonState.Pressed;
-            }
-            Guide.Poll(aDown, bDown);
-            base.Update(gameTime);
         }
     }
 

@@ -1,11 +1,14 @@
 // Stands in for the Xbox 360 controller that this machine lacks. It attaches an SDL virtual game
 // controller to the SDL library MonoGame already loaded, so GamePad.GetState sees a connected pad,
 // and each Update presses its buttons from the keyboard keys of InputSettings and from SetButton.
+// While a message box or the sign-in pane is open (Guide.IsVisible) the Guide takes the controller,
+// as on the console: the pad's A and B answer it, and the screens get no buttons and no keys.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 
 namespace MysticMayhem
@@ -39,6 +42,12 @@ namespace MysticMayhem
         private static DetachVirtualFunction detachVirtual;
         private static SetVirtualButtonFunction setVirtualButton;
         private static SetVirtualAxisFunction setVirtualAxis;
+        private static readonly MethodInfo setKeys = typeof(Keyboard).GetMethod("SetKeys", BindingFlags.Static | BindingFlags.NonPublic);
+        private static readonly List<Keys> noKeys = new List<Keys>();
+
+        // MonoGame's list of the keys held down, which Keyboard.GetState reads unless the Guide is open.
+        private readonly List<Keys> keyboardKeys = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        private bool guideOpen;
 
         private readonly HashSet<Buttons> held = new HashSet<Buttons>();
         private int deviceIndex = -1;
@@ -126,13 +135,18 @@ namespace MysticMayhem
             if (!IsAttached)
                 return;
 
-            KeyboardState keyboard = Keyboard.GetState();
+            KeyboardState keyboard = new KeyboardState(keyboardKeys.ToArray());
+            guideOpen = false;
+            if (Guide.IsVisible)
+                Guide.Poll(Pressed(0, keyboard), Pressed(1, keyboard));
+
+            guideOpen = Guide.IsVisible;
+            setKeys.Invoke(null, new object[] { guideOpen ? noKeys : keyboardKeys });
+            if (guideOpen)
+                keyboard = new KeyboardState();
 
             for (int i = 0; i < buttons.Length; i++)
-            {
-                bool down = held.Contains(buttons[i]) || (keys[i] != Keys.None && keyboard.IsKeyDown(keys[i]));
-                setVirtualButton(joystick, i, (byte)(down ? 1 : 0));
-            }
+                setVirtualButton(joystick, i, (byte)(Pressed(i, keyboard) ? 1 : 0));
 
             // SDL's Y axes point down, so up is negative.
             setVirtualAxis(joystick, 0, Axis(Down(Buttons.LeftThumbstickLeft), Down(Buttons.LeftThumbstickRight)));
@@ -145,9 +159,17 @@ namespace MysticMayhem
             setVirtualAxis(joystick, 5, Down(Buttons.RightTrigger) || keyboard.IsKeyDown(Keys.LeftShift) ? short.MaxValue : short.MinValue);
         }
 
+        /// <summary>
+        /// Whether SDL button i is held, by SetButton or by its key.
+        /// </summary>
+        private bool Pressed(int i, KeyboardState keyboard)
+        {
+            return Down(buttons[i]) || (keys[i] != Keys.None && keyboard.IsKeyDown(keys[i]));
+        }
+
         private bool Down(Buttons button)
         {
-            return held.Contains(button);
+            return !guideOpen && held.Contains(button);
         }
 
         private static short Axis(bool negative, bool positive)

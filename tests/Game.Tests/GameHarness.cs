@@ -165,8 +165,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// A press the game reads for one frame only: shorter than any screen's response time, so
-        /// only the message-box stand-in answers it.
+        /// A press the game reads for one frame only: shorter than any screen's response time.
         /// </summary>
         public void Tap(Buttons button)
         {

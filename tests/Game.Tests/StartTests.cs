@@ -151,15 +151,20 @@ namespace Game.Tests
             File.WriteAllText(survival, "3\n");
 
             game.Press(Buttons.DPadDown, "clear row", () => options.GetCurrentState() == MenuStates.ClearMem);
+            // While the box is open the screens get no buttons; the press that answers it, on its
+            // release, does not reach Options.
             game.Press(Buttons.A, "confirmation box", () => Guide.IsVisible);
-            game.Tap(Buttons.B);
+            HoldFrames(Buttons.DPadUp, 15);
+            Assert.Equal(MenuStates.ClearMem, game.Read(() => options.GetCurrentState()));
+            HoldFrames(Buttons.B, 15);
             Assert.False(game.Read(() => Guide.IsVisible));
+            Assert.Equal("No Changes Made...", GameHarness.Private<string>(options, "message"));
             Assert.Equal("1,2\n", File.ReadAllText(levels));
             Assert.Equal("3\n", File.ReadAllText(survival));
             Assert.Same(options, game.Read(() => game.Top()));
 
             game.Press(Buttons.A, "confirmation box", () => Guide.IsVisible);
-            game.Tap(Buttons.A);
+            HoldFrames(Buttons.A, 15);
             Assert.Equal("Data Successfully Deleted...", GameHarness.Private<string>(options, "message"));
             Assert.Equal(Environment.NewLine, File.ReadAllText(levels));
             Assert.Equal(Environment.NewLine, File.ReadAllText(survival));
@@ -199,8 +204,9 @@ namespace Game.Tests
             Select(MenuStates.Purchase);
             game.Press(Buttons.A, "sign-in pane", () => Guide.IsVisible);
             Assert.Equal(8, game.Read(() => Highlight()));
-            game.Tap(Buttons.B);
+            HoldFrames(Buttons.B, 15);
             Assert.False(game.Read(() => Guide.IsVisible));
+            Assert.Equal(8, game.Read(() => Highlight()));
 
             // "I Have Signed In, Continue Unlock", but nobody is: the message again. B goes back
             // to the title list and, in the same frame, on to "Press Start".

@@ -191,6 +191,11 @@ namespace Game.Tests
                 return GameHarness.Private<System.Collections.Generic.List<int[]>>(TopMenu(), "selectStates")[GameHarness.Private<int>(TopMenu(), "highlight")].Select(i => states[i].StateText).ToArray();
             });
             Assert.Equal(new[] { "Resume Game", "Quit Current Game", "Options", "Unlock Full Game", "Instructions", "Credits", "Exit" }, list);
+            // B on "Are You Sure?" goes back to this list.
+            game.Press(Buttons.DPadDown, "Quit Current Game", () => TopMenu().GetCurrentState() == MenuStates.AreYouSure);
+            game.Press(Buttons.A, "Are You Sure?", () => TopMenu().GetCurrentState() == MenuStates.QuitCurrentGame);
+            game.Press(Buttons.B, "the list again", () => TopMenu().GetCurrentState() != MenuStates.QuitCurrentGame);
+            Assert.Equal(9, game.Read(() => GameHarness.Private<int>(TopMenu(), "highlight")));
             game.Press(Buttons.A, "resume", () => game.Top() is SurvivalLevelController);
 
             string high = SavedHighScore();

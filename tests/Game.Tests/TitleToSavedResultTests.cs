@@ -232,7 +232,8 @@ namespace Game.Tests
             // The saved line: date|level|rating|percent|score.
             string[] line = File.ReadAllLines(Path.Combine(game.SaveDir, Settings.containerName, Settings.fileName_leveldata)).Single().Split('|');
             Assert.Equal(new[] { "1", GameHarness.Private<string>(hud, "_gradeValue"), Math.Round(rank).ToString(), total.ToString() }, line.Skip(1));
-            Assert.Equal(DateTime.Now.Date, DateTime.Parse(line[0], Settings.Culture.DateTimeFormat).Date);
+            // The time of day on a 24-hour clock: an evening result is not saved as morning.
+            Assert.InRange(DateTime.Parse(line[0], Settings.Culture.DateTimeFormat), DateTime.Now.AddMinutes(-10), DateTime.Now);
 
             // A goes back to a new level select, which reads the line back (as after a restart).
             Hold(Buttons.A, "level select", () => game.Top() is LevelSelect, 1800);
@@ -241,7 +242,7 @@ namespace Game.Tests
             Assert.Equal(total, first.levelScore);
             Assert.Equal((float)Math.Round(rank), first.scorePercent);
             Assert.Equal(line[2], first.rating);
-            Assert.Equal(DateTime.Now.Date, first.scoreDate.Date);
+            Assert.Equal(DateTime.Parse(line[0], Settings.Culture.DateTimeFormat), first.scoreDate);
             Assert.Equal(1, game.Read(() => GameHarness.Private<int>(game.Top(), "highlight")));
 
             game.Until("end of the glide", () => !GameHarness.Private<bool>(game.Top(), "isChangingLocation") && GameHarness.Private<TimeSpan>(game.Top(), "StaticTimer") > TimeSpan.FromMilliseconds(500));
