@@ -3,6 +3,7 @@
 // and each Update presses its buttons from the keyboard keys of InputSettings and from SetButton.
 // While a message box or the sign-in pane is open (Guide.IsVisible) the Guide takes the controller,
 // as on the console: the pad's A and B answer it, and the screens get no buttons and no keys.
+// The U key, which no screen reads, unplugs the pad and plugs it back in.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -48,6 +49,7 @@ namespace MysticMayhem
         // MonoGame's list of the keys held down, which Keyboard.GetState reads unless the Guide is open.
         private readonly List<Keys> keyboardKeys = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
         private bool guideOpen;
+        private bool unplugKeyDown;
 
         private readonly HashSet<Buttons> held = new HashSet<Buttons>();
         private int deviceIndex = -1;
@@ -132,6 +134,17 @@ namespace MysticMayhem
 
         public override void Update(GameTime gameTime)
         {
+            // Attach updates at once, so the key is marked down before.
+            bool wasDown = unplugKeyDown;
+            unplugKeyDown = keyboardKeys.Contains(Keys.U);
+            if (unplugKeyDown && !wasDown)
+            {
+                if (IsAttached)
+                    Detach();
+                else
+                    Attach();
+            }
+
             if (!IsAttached)
                 return;
 
