@@ -148,6 +148,7 @@ namespace MysticMayhem
             if (!IsAttached)
                 return;
 
+            // An open Guide reads the pad's own A and B; while it stays open, the screens get none.
             KeyboardState keyboard = new KeyboardState(keyboardKeys.ToArray());
             guideOpen = false;
             if (Guide.IsVisible)
