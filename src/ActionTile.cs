@@ -53,11 +53,11 @@ namespace MysticMayhem
                 foreach (ModelMeshPart meshPart in this.data.Mesh.MeshParts)
                 {           // Loop through each mesh part to get bounds values
                     int stride = meshPart.VertexBuffer.VertexDeclaration.VertexStride;
-                    // Only NumVertices worth of data is read from the start of the buffer, so
-                    // VertexOffset and StartIndex on the part are not taken into account.
+                    // NumVertices worth of data is read from the part's VertexOffset, since the
+                    // parts of a mesh can share one buffer.
                     int bufferSize = meshPart.NumVertices * stride;
                     float[] vertexData = new float[bufferSize / sizeof(float)];
-                    meshPart.VertexBuffer.GetData<float>(vertexData);
+                    meshPart.VertexBuffer.GetData<float>(meshPart.VertexOffset * stride, vertexData, 0, vertexData.Length, sizeof(float));
                     // Each pass advances by one vertex (stride in floats), reading the first three
                     // floats as the position, so this assumes position is the first element of the
                     // vertex declaration. Example: a 32-byte stride gives 8 floats per vertex, so
@@ -80,7 +80,7 @@ namespace MysticMayhem
                 this.SetTransfrom();
 
                 // The types with an empty case, and any value not listed, leave actionHandler
-                // unassigned, and ApplyMovement dereferences it every frame.
+                // unassigned, and such a tile does not move.
                 switch (data.PlatformMoveType)
                 {
                     case PlatformMoveType.MoveHorizontal:
@@ -211,8 +211,7 @@ namespace MysticMayhem
         /// </summary>
         public void SetActionTile(string[] inputData)
         {
-            // Any parse or load failure is swallowed, which leaves data partly filled. Initialize
-            // still runs afterwards.
+            // Any parse or load failure reaches the caller, before Initialize.
             try
             {
                 data = new InternalData();
@@ -268,6 +267,7 @@ namespace MysticMayhem
             }
             catch (Exception)
             {
+                throw;
             }
             this.data.IsJumping = false;
             this.data.CurrentState = AniState.Idle;
@@ -322,8 +322,9 @@ namespace MysticMayhem
         public override void ApplyMovement(GameTime gameTime)
         {
             // The handler changes data through the ref and sets the flag when the transform needs
-            // rebuilding.
-            actionHandler.PerformAction(ref data, ref m_bUpdateMatrices, gameTime);
+            // rebuilding. A tile without a handler stays where it is.
+            if (actionHandler != null)
+                actionHandler.PerformAction(ref data, ref m_bUpdateMatrices, gameTime);
         }
 
         #region Movement

@@ -63,7 +63,7 @@ namespace MysticMayhem
                     int vertexBufferSize = part.NumVertices * stride;
 
                     float[] vertexData = new float[vertexBufferSize / sizeof(float)];
-                    part.VertexBuffer.GetData<float>(vertexData);
+                    part.VertexBuffer.GetData<float>(part.VertexOffset * stride, vertexData, 0, vertexData.Length, sizeof(float));
 
                     // Iterate over all the vertices and compare each
                     // one with the mins and maxs
@@ -79,9 +79,10 @@ namespace MysticMayhem
                 _meshes = null;
                 data.ActualX = DisplayManager.TextureData[data.Title].Dimensions.X / 100f;
                 data.ActualY = DisplayManager.TextureData[data.Title].Dimensions.Y / 100f;
-                // This index reads TextureInfo before the null check below, so a title without
-                // idle info throws here.
-                data.MaxFrameCount = DisplayManager.TextureData[data.Title].TextureInfo[AniState.Idle][1];
+                // A title without idle info keeps the default frame count.
+                if (DisplayManager.TextureData[data.Title].TextureInfo != null &&
+                       DisplayManager.TextureData[data.Title].TextureInfo.ContainsKey(AniState.Idle))
+                    data.MaxFrameCount = DisplayManager.TextureData[data.Title].TextureInfo[AniState.Idle][1];
 
                 if (DisplayManager.TextureData[data.Title].TextureInfo != null &&
                        DisplayManager.TextureData[data.Title].TextureInfo.ContainsKey(AniState.Idle) &&

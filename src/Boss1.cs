@@ -151,7 +151,7 @@ namespace MysticMayhem
                 int vertexBufferSize = meshPart.NumVertices * vertexStride;
                 float[] vertexData = new float[vertexBufferSize / sizeof(float)];
 
-                meshPart.VertexBuffer.GetData(vertexData);
+                meshPart.VertexBuffer.GetData(meshPart.VertexOffset * vertexStride, vertexData, 0, vertexData.Length, sizeof(float));
 
                 // Steps one whole vertex at a time and reads only the first three floats, so
                 // position must be the first element of the vertex layout.

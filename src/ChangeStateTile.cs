@@ -23,8 +23,8 @@ namespace MysticMayhem
         {
             _rotXMatrixTemp = _rotYMatrixTemp = _rotZMatrixTemp = _transMatrixTemp = Matrix.Identity;
 
-            // With no title or no texture data, no handler is created, so ApplyMovement would be
-            // called on a null handler.
+            // With no title or no texture data, no handler is created, and the tile does not
+            // move.
             if (!String.IsNullOrEmpty(data.Title) && DisplayManager.TextureData.ContainsKey(data.Title))
             {
                 m_bUpdateMatrices = true;
@@ -62,7 +62,7 @@ namespace MysticMayhem
                     int vertexBufferSize = meshPart.NumVertices * vertexStride;
                     float[] vertexData = new float[vertexBufferSize / sizeof(float)];
 
-                    meshPart.VertexBuffer.GetData(vertexData);
+                    meshPart.VertexBuffer.GetData(meshPart.VertexOffset * vertexStride, vertexData, 0, vertexData.Length, sizeof(float));
 
                     // Walks one vertex per step and reads the first three floats, so position must
                     // come first in the vertex layout.
@@ -81,7 +81,8 @@ namespace MysticMayhem
                 // and bounds.
                 SetTransfrom();
 
-                // Only Fall has a handler; any other move type leaves actionHandler null.
+                // Only Fall has a handler; any other move type leaves actionHandler null and the
+                // tile still.
                 switch (data.PlatformMoveType)
                 {
                     case PlatformMoveType.Fall:
@@ -151,7 +152,8 @@ namespace MysticMayhem
         {
             // The handler changes data by reference and sets the flag when the tile moved, so
             // SetTransfrom only rebuilds on frames with movement.
-            actionHandler.PerformAction(ref data, ref m_bUpdateMatrices, gameTime);
+            if (actionHandler != null)
+                actionHandler.PerformAction(ref data, ref m_bUpdateMatrices, gameTime);
         }
 
         /// <summary>

@@ -69,7 +69,7 @@ namespace MysticMayhem
                     int vertexBufferSize = meshPart.NumVertices * vertexStride;
                     float[] vertexData = new float[vertexBufferSize / sizeof(float)];
 
-                    meshPart.VertexBuffer.GetData(vertexData);
+                    meshPart.VertexBuffer.GetData(meshPart.VertexOffset * vertexStride, vertexData, 0, vertexData.Length, sizeof(float));
 
                     // One vertex per step, using only the first three floats as the position.
                     for (int i = 0; i < vertexBufferSize / sizeof(float); i += vertexStride / sizeof(float))

@@ -93,7 +93,7 @@ namespace MysticMayhem
                         int vertexStride = meshPart.VertexBuffer.VertexDeclaration.VertexStride;
                         int vertexBufferSize = meshPart.NumVertices * vertexStride;
                         float[] vertexData = new float[vertexBufferSize / sizeof(float)];
-                        meshPart.VertexBuffer.GetData(vertexData);
+                        meshPart.VertexBuffer.GetData(meshPart.VertexOffset * vertexStride, vertexData, 0, vertexData.Length, sizeof(float));
                         for (int i = 0; i < vertexBufferSize / sizeof(float); i += vertexStride / sizeof(float))
                         {
                             Vector3 vertex = new Vector3(vertexData[i], vertexData[i + 1], vertexData[i + 2]);
@@ -169,7 +169,7 @@ namespace MysticMayhem
                     data.Speed = float.Parse(inputData[12], Settings.Culture.NumberFormat);
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { throw; }
 
             data.IsJumping = false;
             data.CurrentState = (AniState.Idle);

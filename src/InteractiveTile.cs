@@ -59,7 +59,7 @@ namespace MysticMayhem
                         int vertexBufferSize = part.NumVertices * stride;
                         float[] vertexData = new float[vertexBufferSize / sizeof(float)];
 
-                        part.VertexBuffer.GetData(vertexData);
+                        part.VertexBuffer.GetData(part.VertexOffset * stride, vertexData, 0, vertexData.Length, sizeof(float));
 
                         // Steps one whole vertex at a time, e.g. a 32-byte stride skips 8 floats.
                         for (int i = 0; i < vertexBufferSize / sizeof(float); i += stride / sizeof(float))
@@ -70,25 +70,27 @@ namespace MysticMayhem
                         }
                     }
                 }                
-            }
 
-            // These lookups run even when the title check above failed.
-            data.DimensionsX = Misc.Extension.ToInt(DisplayManager.TextureData[data.Title].Dimensions.X);
-            data.DimensionsY = Misc.Extension.ToInt(DisplayManager.TextureData[data.Title].Dimensions.Y);
+                // These lookups need the title check above too.
+                data.DimensionsX = Misc.Extension.ToInt(DisplayManager.TextureData[data.Title].Dimensions.X);
+                data.DimensionsY = Misc.Extension.ToInt(DisplayManager.TextureData[data.Title].Dimensions.Y);
 
-            data.ActualX = DisplayManager.TextureData[data.Title].Dimensions.X * 0.01f;
-            data.ActualY = DisplayManager.TextureData[data.Title].Dimensions.Y * 0.01f;
+                data.ActualX = DisplayManager.TextureData[data.Title].Dimensions.X * 0.01f;
+                data.ActualY = DisplayManager.TextureData[data.Title].Dimensions.Y * 0.01f;
 
-            // Idle frame data holds at least two entries; the second is the frame count.
-            data.MaxFrameCount = (int)DisplayManager.TextureData[data.Title].TextureInfo[AniState.Idle][1];
+                // Idle frame data holds at least two entries; the second is the frame count.
+                if (DisplayManager.TextureData[data.Title].TextureInfo != null &&
+                    DisplayManager.TextureData[data.Title].TextureInfo.ContainsKey(AniState.Idle))
+                    data.MaxFrameCount = (int)DisplayManager.TextureData[data.Title].TextureInfo[AniState.Idle][1];
 
-            // A third entry supplies a display override, and the first a Y offset.
-            if (DisplayManager.TextureData[data.Title].TextureInfo != null &&
-                DisplayManager.TextureData[data.Title].TextureInfo.ContainsKey(AniState.Idle) &&
-                DisplayManager.TextureData[data.Title].TextureInfo[AniState.Idle].Count() == 3)
-            {
-                data.DisplayPositionOverride = DisplayManager.TextureData[data.Title].TextureInfo[AniState.Idle][2];
-                data.DisplayPositionY = DisplayManager.TextureData[data.Title].TextureInfo[AniState.Idle][0];
+                // A third entry supplies a display override, and the first a Y offset.
+                if (DisplayManager.TextureData[data.Title].TextureInfo != null &&
+                    DisplayManager.TextureData[data.Title].TextureInfo.ContainsKey(AniState.Idle) &&
+                    DisplayManager.TextureData[data.Title].TextureInfo[AniState.Idle].Count() == 3)
+                {
+                    data.DisplayPositionOverride = DisplayManager.TextureData[data.Title].TextureInfo[AniState.Idle][2];
+                    data.DisplayPositionY = DisplayManager.TextureData[data.Title].TextureInfo[AniState.Idle][0];
+                }
             }
 
             // Builds the transform before bounds are set; the bounds use position only, ignoring

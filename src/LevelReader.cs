@@ -68,11 +68,8 @@ namespace MysticMayhem
                                 DisplayManager.CollisionMeshes.Add(fields[1], DisplayManager.Content.Load<Model>(fields[4]));
                             }
                             //Used for setting model width, height for editor
-                            if (fields.Count() > 5 && !string.IsNullOrEmpty(fields[5]) && !string.IsNullOrEmpty(fields[6]))
+                            if (fields.Count() > 6 && !string.IsNullOrEmpty(fields[5]) && !string.IsNullOrEmpty(fields[6]))
                             {
-                                // Column 6 is read whenever column 5 is present, so a row with
-                                // exactly six fields throws and the outer catch ends the whole
-                                // read.
                                 textureInfo.Dimensions = new Vector2(float.Parse(fields[5], Settings.Culture.NumberFormat), float.Parse(fields[6], Settings.Culture.NumberFormat));
                             }
                             //Texture Animation Info
@@ -343,9 +340,8 @@ namespace MysticMayhem
         }
 
         /// <summary>
-        /// walkBoundaries is replaced for every field of every row, so only the last field read
-        /// counts. If that field does not have exactly four '|' parts, the caller gets all-zero
-        /// limits.
+        /// walkBoundaries is replaced by every field of exactly four '|' parts, so the last such
+        /// field counts; other fields leave it as it is.
         /// </summary>
         public void ReadBoundaries(ref WalkBoundaries walkBoundaries,string file)
         {
@@ -360,11 +356,11 @@ namespace MysticMayhem
                         {
                             for (int i = 0; i < fields.Length; i++)
                             {
-                                walkBoundaries = new WalkBoundaries();
                                 string[] boundaryFields = fields[i].Split('|');
 
                                 if (boundaryFields.Count() == 4)
                                 {
+                                    walkBoundaries = new WalkBoundaries();
                                     // The parts are read in this order: up, down, left, right.
                                     walkBoundaries.UpLimit = int.Parse(boundaryFields[0]);
                                     walkBoundaries.DownLimit = int.Parse(boundaryFields[1]);

@@ -57,7 +57,7 @@ namespace MysticMayhem
                     int vertexBufferSize = part.NumVertices * stride;
 
                     float[] vertexData = new float[vertexBufferSize / sizeof(float)];
-                    part.VertexBuffer.GetData<float>(vertexData);
+                    part.VertexBuffer.GetData<float>(part.VertexOffset * stride, vertexData, 0, vertexData.Length, sizeof(float));
 
                     // Iterate over all the vertices and compare each
                     // one with the mins and maxs
@@ -137,10 +137,9 @@ namespace MysticMayhem
             }
             catch (Exception ex)
             {
-
+                // A bad row reaches the caller rather than leaving a half-filled tile.
+                throw;
             }
-            // Still runs after a parse failure, so a bad row yields a tile that keeps whatever
-            // fields were set before the exception was thrown.
             data.IsJumping = false;
             data.CurrentState = AniState.Idle;
             Initialize();

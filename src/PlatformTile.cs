@@ -53,7 +53,7 @@ namespace MysticMayhem
                     int stride = part.VertexBuffer.VertexDeclaration.VertexStride;
                     int vertexBufferSize = part.NumVertices * stride;
                     float[] vertexData = new float[vertexBufferSize / sizeof(float)];
-                    part.VertexBuffer.GetData<float>(vertexData);
+                    part.VertexBuffer.GetData<float>(part.VertexOffset * stride, vertexData, 0, vertexData.Length, sizeof(float));
 
                     // Steps one whole vertex at a time and reads the first three floats, which
                     // assumes position comes first in each vertex; a 32-byte stride gives a step

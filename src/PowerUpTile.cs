@@ -57,7 +57,7 @@ namespace MysticMayhem
                     int vertexStride = part.VertexBuffer.VertexDeclaration.VertexStride;
                     int vertexBufferSize = part.NumVertices * vertexStride;
                     float[] vertexData = new float[vertexBufferSize / sizeof(float)];
-                    part.VertexBuffer.GetData<float>(vertexData);
+                    part.VertexBuffer.GetData<float>(part.VertexOffset * vertexStride, vertexData, 0, vertexData.Length, sizeof(float));
                     // Walks the flat float copy one vertex at a time: the step is the stride in
                     // floats, and the first three floats of each vertex are read as its position.
                     // A 32-byte stride gives a step of 8, so vertex 0 is read from floats 0-2 and
@@ -87,8 +87,7 @@ namespace MysticMayhem
                     case PlatformMoveType.Heart:
                         actionHandler = new RotateYAction();
                         break;
-                    // Other move types leave actionHandler null, and ApplyMovement calls it
-                    // without a check.
+                    // Other move types leave actionHandler null, and the tile does not move.
                     default:
                         break;
                 }
@@ -123,7 +122,8 @@ namespace MysticMayhem
 
         public override void ApplyMovement(GameTime gameTime)
         {
-            actionHandler.PerformAction(ref data, ref m_bUpdateMatrices, gameTime);
+            if (actionHandler != null)
+                actionHandler.PerformAction(ref data, ref m_bUpdateMatrices, gameTime);
         }
 
         public Matrix OrginRotationSet()

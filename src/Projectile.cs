@@ -302,7 +302,7 @@ namespace MysticMayhem
                     // The buffer is read as floats, so the position is taken as the first three
                     // floats of each vertex.
                     float[] vertexData = new float[vertexDataSize / sizeof(float)];
-                    part.VertexBuffer.GetData<float>(vertexData);
+                    part.VertexBuffer.GetData<float>(part.VertexOffset * stride, vertexData, 0, vertexData.Length, sizeof(float));
 
                     // Steps one whole vertex at a time. With a 32-byte stride that is 8 floats, so
                     // i runs 0, 8, 16 and so on.

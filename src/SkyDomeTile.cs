@@ -137,7 +137,8 @@ namespace MysticMayhem
             }
             catch (Exception)
             {
-
+                // A bad row reaches the caller rather than leaving a half-filled dome.
+                throw;
             }
 
             data.IsJumping = false;

@@ -45,7 +45,7 @@ namespace MysticMayhem
                             ObjectTextureData data = new ObjectTextureData();
                             data.Is3D = bool.Parse(items[0]);
                             data.TextureName = items[1];
-                            data.AniTextures = new Dictionary<AniState, List<Texture2D>>();
+                            data.Initialize();
                             if (!string.IsNullOrEmpty(items[2]))
                             {
                                 data.Model = DisplayManager.Content.Load<Model>(items[2]);
@@ -57,9 +57,7 @@ namespace MysticMayhem
                                     data.Texture = items[3];
                                 }
                             }
-                            // Reads items[5] after checking only for more than 4 columns, so a
-                            // five-column row throws here and stops the whole file.
-                            if (items.Count() > 4 && !string.IsNullOrEmpty(items[4]) && !string.IsNullOrEmpty(items[5]))
+                            if (items.Count() > 5 && !string.IsNullOrEmpty(items[4]) && !string.IsNullOrEmpty(items[5]))
                             {
                                 data.Dimensions = new Vector2(float.Parse(items[4], Settings.Culture.NumberFormat),
                                                               float.Parse(items[5], Settings.Culture.NumberFormat));
@@ -71,7 +69,9 @@ namespace MysticMayhem
                                     string[] animationDepth = items[i].Split('=');
                                     // First pass stores frame info per state; a state that appears
                                     // twice keeps its first entry, and a three-part entry gets 0
-                                    // as its third value.
+                                    // as its third value. An entry of fewer parts is skipped.
+                                    if (animationDepth.Count() < 3)
+                                        continue;
                                     AniState state = (AniState)Enum.Parse(typeof(AniState), animationDepth[0], false);
                                     if (!data.TextureInfo.ContainsKey(state))
                                     {
@@ -249,8 +249,8 @@ namespace MysticMayhem
         }
 
         /// <summary>
-        /// Each cell of "up|down|left|right" replaces walkBoundaries, so only the last cell read
-        /// survives; a cell without four parts still leaves a fresh default WalkBoundaries.
+        /// Each cell of "up|down|left|right" replaces walkBoundaries, so only the last such cell
+        /// read survives; a cell without four parts leaves it as it is.
         /// </summary>
         public void ReadBoundaries(ref WalkBoundaries walkBoundaries, string file)
         {
@@ -267,10 +267,10 @@ namespace MysticMayhem
                         {
                             for (int u = 0; u < items.Length; u++)
                             {
-                                walkBoundaries = new WalkBoundaries();
                                 string[] values = items[u].Split('|');
                                 if (values.Count() == 4)
                                 {
+                                    walkBoundaries = new WalkBoundaries();
                                     walkBoundaries.UpLimit = int.Parse(values[0]);
                                     walkBoundaries.DownLimit = int.Parse(values[1]);
                                     walkBoundaries.LeftLimit = int.Parse(values[2]);

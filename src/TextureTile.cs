@@ -30,8 +30,7 @@ namespace MysticMayhem
             _modelBounds = new BoundingBox();
             
 
-            // Mesh bounds are only gathered for titles with texture data; the dimension lookups
-            // below still index TextureData by title and throw if it is missing.
+            // Mesh bounds and dimensions are only gathered for titles with texture data.
             if (!String.IsNullOrEmpty(data.Title))
             {
                 if (DisplayManager.TextureData.ContainsKey(data.Title))
@@ -82,10 +81,10 @@ namespace MysticMayhem
                             // a time, e.g. a 32-byte stride moves 8 floats.
                             int Stride = part.VertexBuffer.VertexDeclaration.VertexStride;
                             int VertexData = part.NumVertices * Stride;
-                            // Reading NumVertices from the buffer start ignores each part's vertex
-                            // offset, so parts sharing one buffer are read from its start.
+                            // Each part's vertices are read from its own vertex offset, since
+                            // parts can share one buffer.
                             float[] vertexData = new float[VertexData / sizeof(float)];
-                            part.VertexBuffer.GetData<float>(vertexData);
+                            part.VertexBuffer.GetData<float>(part.VertexOffset * Stride, vertexData, 0, vertexData.Length, sizeof(float));
 
                             for (int i = 0; i < VertexData / sizeof(float); i += Stride / sizeof(float))
                             {
@@ -95,20 +94,20 @@ namespace MysticMayhem
                             }
                         }
                     }
+
+                    data.DimensionsX = MysticMayhem.DisplayManager.TextureData[data.Title].Dimensions.X.ToInt();
+                    data.DimensionsY = MysticMayhem.DisplayManager.TextureData[data.Title].Dimensions.Y.ToInt();
+                    data.ActualX = MysticMayhem.DisplayManager.TextureData[data.Title].Dimensions.X * 0.01f;
+                    data.ActualY = MysticMayhem.DisplayManager.TextureData[data.Title].Dimensions.Y * 0.01f;
+
+                    // Only an Idle entry of exactly three values carries a display override (third value)
+                    // and display Y (first value).
+                    if (DisplayManager.TextureData[data.Title].TextureInfo != null && DisplayManager.TextureData[data.Title].TextureInfo.ContainsKey(AniState.Idle) && DisplayManager.TextureData[data.Title].TextureInfo[AniState.Idle].Count() == 3)
+                    {
+                        data.DisplayPositionOverride = DisplayManager.TextureData[data.Title].TextureInfo[AniState.Idle][2];
+                        data.DisplayPositionY = DisplayManager.TextureData[data.Title].TextureInfo[AniState.Idle][0];
+                    }
                 }
-            }
-
-            data.DimensionsX = MysticMayhem.DisplayManager.TextureData[data.Title].Dimensions.X.ToInt();
-            data.DimensionsY = MysticMayhem.DisplayManager.TextureData[data.Title].Dimensions.Y.ToInt();
-            data.ActualX = MysticMayhem.DisplayManager.TextureData[data.Title].Dimensions.X * 0.01f;
-            data.ActualY = MysticMayhem.DisplayManager.TextureData[data.Title].Dimensions.Y * 0.01f;
-
-            // Only an Idle entry of exactly three values carries a display override (third value)
-            // and display Y (first value).
-            if (DisplayManager.TextureData[data.Title].TextureInfo != null && DisplayManager.TextureData[data.Title].TextureInfo.ContainsKey(AniState.Idle) && DisplayManager.TextureData[data.Title].TextureInfo[AniState.Idle].Count() == 3)
-            {
-                data.DisplayPositionOverride = DisplayManager.TextureData[data.Title].TextureInfo[AniState.Idle][2];
-                data.DisplayPositionY = DisplayManager.TextureData[data.Title].TextureInfo[AniState.Idle][0];
             }
             
             // Bounds scale mesh coordinates by 0.01, matching the Actual sizes above, then offset

@@ -41,6 +41,18 @@ namespace Game.Tests
                 Assert.True(File.Exists(Path.Combine(data, "Level" + level, "BackgroundMap.csv")));
             }
         }
+
+        [Fact]
+        public void WalkLimitsAreTheLastCellOfFourPartsWhateverFollowsIt()
+        {
+            Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, "LimitsData"));
+            File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "LimitsData", "Boundaries.csv"), "1|2|3|4,\n");
+            WalkBoundaries level = new WalkBoundaries(), survival = new WalkBoundaries();
+            new LevelReader().ReadBoundaries(ref level, "LimitsData\\Boundaries.csv");
+            new SurvivalLevelReader().ReadBoundaries(ref survival, "LimitsData\\Boundaries.csv");
+            Assert.Equal(new WalkBoundaries { UpLimit = 1, DownLimit = 2, LeftLimit = 3, RightLimit = 4 }, level);
+            Assert.Equal(level, survival);
+        }
     }
 
     /// <summary>
