@@ -328,8 +328,9 @@ namespace MysticMayhem
                 if (data.Health <= 0)
                 {
                     // The 100000 score is only added on the hit that takes health to zero; the
-                    // death through the first branch gives no score here.
-                    DisplayManager.LevelScore += 100000;
+                    // death through the first branch, or a boss already dead, gives no score here.
+                    if (!data.IsDead)
+                        DisplayManager.LevelScore += 100000;
                     data.Health = 0;
                     data.IsExploding = true;
                     OnKilled();

@@ -1388,7 +1388,7 @@ namespace MysticMayhem
                                 // handles completion.
                                 if (DisplayManager.Keys.Count > 0)
                                 {
-                                    DisplayManager.Keys.Remove(1);
+                                    DisplayManager.Keys.RemoveAt(0);
                                     data.IsComplete = true;
                                     data.TempX = DisplayManager.Models[DisplayManager.GameItems[item].Title].Min;
 

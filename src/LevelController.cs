@@ -468,7 +468,7 @@ namespace MysticMayhem
 
                             Player.SetState(AniState.Climb);
 
-                            DisplayManager.PreviousKeyStateMapping["hero"] = PreviousKeyState.Down;
+                            DisplayManager.PreviousKeyStateMapping["hero"] = PreviousKeyState.Up;
                         }
                         if (InputSettings.IsMovingDown(buttonSmash) && Player.Data.IsOnLadder)
                         {
@@ -478,7 +478,7 @@ namespace MysticMayhem
                             }
 
                             Player.SetState(AniState.Climb);
-                            DisplayManager.PreviousKeyStateMapping["hero"] = PreviousKeyState.Up;
+                            DisplayManager.PreviousKeyStateMapping["hero"] = PreviousKeyState.Down;
                         }
                     
 

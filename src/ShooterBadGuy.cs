@@ -204,7 +204,7 @@ namespace MysticMayhem
 
             // Facing is set again inside the 2-unit range because the projectile direction below
             // is taken from it.
-            if (Util.WithinXPosition(data.Position, LevelController.Player.Position, 2f) && data.CanShoot)
+            if (Util.WithinXPosition(data.Position, LevelController.Player.Position, 2f) && data.CanShoot && !data.IsDead)
             {
                 if (LevelController.Player.Position.X >= this.Position.X)
                 {

@@ -942,10 +942,9 @@ namespace MysticMayhem
                     DisplayManager.RimEffect.Parameters["View"].SetValue(camera.ViewMatrix);
                     DisplayManager.RimEffect.Parameters["ViewI"].SetValue(Matrix.Invert(camera.ViewMatrix));
                     DisplayManager.RimEffect.Parameters["Projection"].SetValue(camera.ProjectionMatrix);
-                    // This is EndTimer divided by CurrentTimer, so it starts very large and falls
-                    // toward 0 as the particle ages. On the first frame CurrentTimer is zero and
-                    // the division gives infinity.
-                    lerpValue = (float)(bg.EndTimer.TotalMilliseconds / bg.CurrentTimer.TotalMilliseconds);
+                    // The part of its life the particle has left: 1 when it starts, falling toward
+                    // 0 as it ages.
+                    lerpValue = (float)(bg.EndTimer.TotalMilliseconds / bg.MoveTimer.TotalMilliseconds);
 
                     DisplayManager.RimEffect.Parameters["Rim_Start"].SetValue(1.0f - lerpValue);
                     DisplayManager.RimEffect.Parameters["Rim_End"].SetValue(lerpValue);
@@ -1213,10 +1212,7 @@ namespace MysticMayhem
                         }
                         if (Settings.IsAlterHeroPosoitionItem(CollisionType))
                         {
-                            // Uses the cached bounds field, which is only set when a normal
-                            // platform is landed on. Before that happens it is a default
-                            // BoundingBox.
-                            depth = Util.GetIntersectionDepth(bounds, DisplayManager.MovingGameItems[item].ModelBounds);
+                            depth = Util.GetIntersectionDepth(ModelBounds, DisplayManager.MovingGameItems[item].ModelBounds);
                             if (depth != Vector2.Zero)
                             {
                                 if (Math.Abs(depth.Y) < Math.Abs(depth.X) && !IsFlying && data.PreviousBottom <= DisplayManager.MovingGameItems[item].ModelBounds.Max.Y
@@ -1257,7 +1253,7 @@ namespace MysticMayhem
                             case ObjectType.Door:
                                 if (DisplayManager.Keys.Count > 0)
                                 {
-                                    DisplayManager.Keys.Remove(1);
+                                    DisplayManager.Keys.RemoveAt(0);
                                     data.IsComplete = true;
 
                                     data.TempX = DisplayManager.Models[DisplayManager.GameItems[item].Title].Min;
@@ -1334,10 +1330,7 @@ namespace MysticMayhem
                                             data.Position.Y + (SurvivalLevelController.IsFlipped ? (depth.Y - MaxJumpTime) : depth.Y),
                                             data.Position.Z);
                                         IsOnGround = true;
-                                        // bounds is cached here from the snapped box. CheckMoving
-                                        // reads this cached value instead of ModelBounds, so it
-                                        // reflects the last walkable-platform contact, not the
-                                        // current position.
+                                        // bounds is cached here from the snapped box.
                                         bounds = ModelBounds;
                                     }
                                 }

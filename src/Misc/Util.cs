@@ -43,8 +43,7 @@ namespace MysticMayhem.Misc
 
         /// <summary>
         /// Returns the signed X and Y overlap, or zero when the boxes only touch or are apart.
-        /// Distances are taken between the two Max corners, which equals the centre distance only
-        /// for boxes of equal size.
+        /// Distances are taken between the two box centres.
         /// </summary>
         public static Vector2 GetIntersectionDepth(BoundingBox rectA, BoundingBox rectB)
         {
@@ -54,8 +53,8 @@ namespace MysticMayhem.Misc
             float halfWidthB = (rectB.Max.X - rectB.Min.X) / 2.0f;
             float halfHeightB = (rectB.Max.Y - rectB.Min.Y) / 2.0f;
 
-            Vector3 mx = rectA.Max;
-            Vector3 mn = rectB.Max;
+            Vector3 mx = (rectA.Min + rectA.Max) / 2.0f;
+            Vector3 mn = (rectB.Min + rectB.Max) / 2.0f;
             float centerAx = mx.X;
             float centerAy = mx.Y;
             float centerBx = mn.X;

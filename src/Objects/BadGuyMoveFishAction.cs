@@ -47,9 +47,9 @@ namespace MysticMayhem.Objects
                 {
                     rotationTimer = TimeSpan.Zero;
                     toggleCount++;
-                    toggleCount %= 1024;
+                    toggleCount %= 3;
 
-                    // Only counts 1, 4, 7 and so on flip direction and raise the bob from 0.3 to
+                    // Only count 1 of each three flips direction and raises the bob from 0.3 to
                     // 1.2.
                     if (toggleCount % 3 == 1)
                     {
@@ -65,7 +65,7 @@ namespace MysticMayhem.Objects
                     jumpHeight = 0.3f;
 
                 // Y is rebuilt from StartPosition each frame, so the bob never drifts vertically.
-                data.Position = new Vector3(data.StartPosition.X + data.TempX, data.StartPosition.Y + ((float)System.Math.Sin((float)_tempPos * Math.PI) * jumpHeight), data.Position.Z);
+                data.Position = new Vector3(data.StartPosition.X + data.TempX, data.StartPosition.Y + ((float)System.Math.Sin(_tempPos) * jumpHeight), data.Position.Z);
             }
             else
             {

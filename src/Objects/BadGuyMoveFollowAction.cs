@@ -24,9 +24,8 @@ namespace MysticMayhem.Objects
                 }
                 else
                 {
-                    // The target adds the current position to itself, so the recoil pulls toward
-                    // roughly double the position, ten times faster.
-                    tempX = Vector3.Lerp(data.Position, Vector3.Add(data.Position, new Vector3(data.Position.X, data.Position.Y - 2, 0)), elapsed * 10);
+                    // The recoil pulls toward a point 2 below, ten times faster.
+                    tempX = Vector3.Lerp(data.Position, Vector3.Add(data.Position, new Vector3(0, -2, 0)), elapsed * 10);
                 }
                 data.Position = new Vector3(tempX.X, tempX.Y, data.Position.Z);
             }

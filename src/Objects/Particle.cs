@@ -54,8 +54,9 @@ namespace MysticMayhem.Objects
 
         public void Reset(Vector2 position)
         {
-            // The range covers a narrow band of angles, not the full circle the menu burst uses.
-            double rad = (6.283185307179586 * Misc.Util.RandomBetween(MathHelper.ToRadians(100), MathHelper.ToRadians(110)));
+            // The range covers a narrow band of angles, 100 to 110 degrees, not the full circle
+            // the menu burst uses.
+            double rad = Misc.Util.RandomBetween(MathHelper.ToRadians(100), MathHelper.ToRadians(110));
             // A distance of 0.5 to 1.2 rounds the end to within about one unit of the start.
             double dist = Misc.Util.RandomBetween(0.5f, 1.2f);
             Vector2 end = new Vector2((float)Misc.Extension.ToInt(Math.Round(position.X + (dist * Math.Sin(rad)))),

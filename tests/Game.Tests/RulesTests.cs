@@ -6,7 +6,9 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using MysticMayhem;
 using MysticMayhem.Input;
+using MysticMayhem.Misc;
 using MysticMayhem.ObjectDataStorage;
+using MysticMayhem.Objects;
 using Xunit;
 
 namespace Game.Tests
@@ -129,6 +131,46 @@ namespace Game.Tests
             rows[1][4] = "player";
             block.Read(rows[1]);
             Assert.Equal(ObjectType.Other, block.Type);
+        }
+
+        [Fact]
+        public void OverlapIsMeasuredBetweenTheCentresOfBoxesOfAnySize()
+        {
+            // A hero-sized box at the bottom left corner of a platform ten times its size.
+            BoundingBox small = new BoundingBox(Vector3.Zero, Vector3.One);
+            BoundingBox large = new BoundingBox(Vector3.Zero, new Vector3(10));
+            Assert.Equal(new Vector2(-1, -1), Util.GetIntersectionDepth(small, large));
+        }
+
+        private static InternalData Enemy(Vector3 at)
+        {
+            InternalData data = new InternalData();
+            data.InitializeData();
+            data.Position = data.StartPosition = at;
+            return data;
+        }
+
+        [Fact]
+        public void AHitFollowerRecoilsDownAndAFishBobsOnOneSineWaveEachCycle()
+        {
+            InternalData follower = Enemy(new Vector3(1, 3, 0));
+            follower.IsHit = true;
+            bool moved = false;
+            new BadGuyMoveFollowAction().PerformAction(ref follower, ref moved, Frame);
+            Assert.Equal(1f, follower.Position.X);
+            Assert.True(follower.Position.Y < 3f);
+
+            // A second of the 4-second cycle is a quarter wave: the bob's full 0.3 above the start
+            // (swimming right); the cycle ends back at the start height.
+            InternalData fish = Enemy(new Vector3(0, 1, 0));
+            fish.MoveState = true;
+            BadGuyMoveFishAction swim = new BadGuyMoveFishAction();
+            GameTime second = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1));
+            swim.PerformAction(ref fish, ref moved, second);
+            Assert.Equal(1.3f, fish.Position.Y, 3);
+            for (int i = 0; i < 3; i++)
+                swim.PerformAction(ref fish, ref moved, second);
+            Assert.Equal(1f, fish.Position.Y, 3);
         }
 
         [Fact]

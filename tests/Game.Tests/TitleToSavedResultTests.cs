@@ -266,6 +266,19 @@ namespace Game.Tests
         public void J10_OnLevel2TheEnemyTakesTheLastHealthAndTheHeroComesBackAtTheStart()
         {
             Settle();
+            // A shooter killed with its shot ready stays dead and fires no more when the hero is
+            // near (one beside the hero, that only the test updates).
+            game.Do(() =>
+            {
+                ShooterBadGuy shooter = new ShooterBadGuy();
+                shooter.InitializeData(Hero.Position, ++LevelController.MaxID, 1f, "E");
+                shooter.Data.CanShoot = true;
+                shooter.Data.IsDead = true;
+                shooter.SetState(AniState.Dead);
+                shooter.Update(new GameTime(), null, true);
+                Assert.Equal(AniState.Dead, shooter.Data.CurrentState);
+                Assert.DoesNotContain(DisplayManager.ProjectileItems.Childs, p => p != null && p.Max == shooter.Data.ID);
+            });
             WalkTo(4.3f, "coins");
             game.Do(() => Hero.Data.Health = 10);
             Hold(Buttons.DPadRight, "death by the enemy", () => Hero.IsDead);

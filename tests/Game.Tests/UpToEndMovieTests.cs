@@ -258,6 +258,21 @@ namespace Game.Tests
             game.Do(() => ShotOnTheBoss());
             game.Until("third hit", () => Boss.Health == 80);
 
+            // A boss already at zero health, hit once its flash is over, dies without the kill's
+            // 100000 (a second boss, above this one, that only the test updates).
+            game.Do(() =>
+            {
+                Boss1 dying = new Boss1();
+                dying.InitializeData(Boss.Position + new Vector3(0, 3, 0), ++LevelController.MaxID, 1f, "B1");
+                dying.Data.Health = 0;
+                Projectile shot = new Projectile();
+                shot.ProjectileInit(dying.Position, ++LevelController.MaxID, "PF", Hero.Data.ID, 0f, 0f, 0f, Vector3.Zero);
+                DisplayManager.ProjectileItems.AddItem(shot);
+                dying.Update(new GameTime(), null, true);
+                Assert.True(dying.IsDead);
+                Assert.Equal(0, DisplayManager.LevelScore);
+            });
+
             // By keys: near the boss, the hero's shots cost it health and it fires back.
             WalkTo(2.6f, "the boss");
             Settle();
