@@ -94,7 +94,7 @@ namespace MysticMayhem.Input
         {
             for (int i = 0; i < checkButtons.Length; i++)
             {
-                var isKeyUp = gamePad.IsButtonUp(checkButtons[i]);
+                var isKeyUp = gamePad.IsButtonUp(checkButtons[i]) && keyboard.IsKeyUp(ButtonPressed(checkButtons[i]));
   
                 if (isKeyUp)
                 {
@@ -105,8 +105,8 @@ namespace MysticMayhem.Input
                     {
                         keyDownState[checkButtons[i]] = ButtonState.Released;
                         previousKeyDownState[checkButtons[i]] = keyDownState[checkButtons[i]];
-                        TimerKeyPressMapping[checkButtons[i]] = TimeSpan.Zero;
                     }
+                    TimerKeyPressMapping[checkButtons[i]] = TimeSpan.Zero;
 
                     // While the button is up, its timer stays at zero, so the response time counts
                     // only from when the button goes down.

@@ -81,20 +81,20 @@ namespace MysticMayhem.Input
         {
             for (int i = 0; i < checkButtons.Length; i++)
             {
-                // True when the pad button is not held. Keyboard state is not read here.
-                bool keyDown = gamePad.IsButtonUp(checkButtons[i]);
+                // True when neither the pad button nor its key is held.
+                bool keyDown = gamePad.IsButtonUp(checkButtons[i]) && keyboard.IsKeyUp(ButtonPressed(checkButtons[i]));
 
                 if (keyDown)
                 {
                     // A button differs from its previous state only after FromInput marked it
-                    // Pressed. Releasing it restores Released and zeroes its hold timer, which
-                    // re-arms it for the next press.
+                    // Pressed. Releasing it restores Released, which re-arms it for the next
+                    // press, and zeroes its hold timer, so a short tap does not count towards it.
                     if (keyDownState[checkButtons[i]] != previousKeyDownState[checkButtons[i]])
                     {
                         keyDownState[checkButtons[i]] = ButtonState.Released;
                         previousKeyDownState[checkButtons[i]] = keyDownState[checkButtons[i]];
-                        TimerKeyPressMapping[checkButtons[i]] = TimeSpan.Zero;
                     }
+                    TimerKeyPressMapping[checkButtons[i]] = TimeSpan.Zero;
                 }
                 else
                 {
@@ -194,10 +194,11 @@ namespace MysticMayhem.Input
                
             }
 
-            // A is reported on every frame it is held, with no hold-time check.
+            // A is reported on every frame it is held, with no hold-time check, and keeps the
+            // directions and view held with it.
             if (gamePad.IsButtonDown(Buttons.A) || keyboard.IsKeyDown(Keys.A))
             {
-                    buttonState = ButtonMap.A;
+                    buttonState |= ButtonMap.A;
                     keyDownState[ButtonMap.A] = ButtonState.Pressed;
                  
 

@@ -20,12 +20,12 @@ namespace MysticMayhem.Input
 
         public void Update(TimeSpan elapsed, PlayerIndex playerIndex)
         {
-            if (Settings.IsControllerVibrate)
+            if (Settings.IsControllerVibrate || enableRumble)
             {
                 if (enableRumble)
                 {
-                    // The motor stops one frame after the timer drops below zero. If vibration is
-                    // turned off mid-pulse, Update never stops the motor.
+                    // The motor stops one frame after the timer drops below zero, also when
+                    // vibration is turned off mid-pulse.
                     if (rumbleTimer >= TimeSpan.Zero)
                         rumbleTimer -= elapsed;
                     else

@@ -61,6 +61,37 @@ namespace Game.Tests
             Step(Pad());
         }
 
+        [Fact]
+        public void KeysFireAsTheirButtonsAndATapDoesNotCountTowardsTheNextPress()
+        {
+            InputSettings.Initialize(20f);
+            Step(Pad());
+            KeyboardState x = new KeyboardState(Keys.X);
+            InputSettings.CheckInput(Pad(), x, Frame);
+            InputSettings.CheckInput(Pad(), x, Frame);
+            Assert.Equal(ButtonMap.X, InputSettings.FromInput(Pad(), x));
+            Step(Pad());
+
+            // Two taps of 16 ms, each under the 20 ms limit.
+            Assert.Equal(ButtonMap.None, Step(Pad(Buttons.A)));
+            Step(Pad());
+            Assert.Equal(ButtonMap.None, Step(Pad(Buttons.A)));
+            Step(Pad());
+
+            // The same in survival, where A is read on every frame it is held, with the view.
+            InputSettingsSurvival.Initialize(20f);
+            KeyboardState space = new KeyboardState(Keys.Space);
+            InputSettingsSurvival.CheckInput(Pad(), space, Frame);
+            InputSettingsSurvival.CheckInput(Pad(), space, Frame);
+            Assert.Equal(ButtonMap.Start, InputSettingsSurvival.FromInput(Pad(), space));
+            InputSettingsSurvival.CheckInput(Pad(Buttons.B), new KeyboardState(), Frame);
+            InputSettingsSurvival.CheckInput(Pad(), new KeyboardState(), Frame);
+            InputSettingsSurvival.CheckInput(Pad(Buttons.B), new KeyboardState(), Frame);
+            Assert.Equal(ButtonMap.None, InputSettingsSurvival.FromInput(Pad(Buttons.B), new KeyboardState()));
+            Assert.Equal(ButtonMap.A | ButtonMap.RightThumbstickUp, InputSettingsSurvival.FromInput(Pad(Buttons.A, Buttons.RightThumbstickUp), new KeyboardState()));
+            InputSettingsSurvival.Initialize(0f);
+        }
+
         private class Item : IQuadStorable
         {
             public Rectangle Rect { get; set; }
