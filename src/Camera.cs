@@ -162,8 +162,8 @@ namespace MysticMayhem
                         _u.Z, _v.Z, _n.Z, 0,
                         Vector3.Dot(-vec, _u), Vector3.Dot(-vec, _v), Vector3.Dot(-vec, _n), 1);
 
-            // The frustum is built from the view matrix alone, without the projection.
-            _cameraFrustum.Matrix = _viewMatrix;
+            // The frustum spans what the camera sees: the view, then the projection.
+            _cameraFrustum.Matrix = _viewMatrix * _projectionMatrix;
 
             this._viewMatrix = _viewMatrix;
         }

@@ -54,7 +54,15 @@ namespace MysticMayhem.ObjectDataStorage
         {
             if (!this.disposed)
             {
+                // The GPU buffers are released on Dispose; a finalizer leaves them to their own.
+                if (disposing)
+                {
+                    if (VertexBuffer != null) VertexBuffer.Dispose();
+                    if (IndexBuffer != null) IndexBuffer.Dispose();
+                    if (InstanceBuffer != null) InstanceBuffer.Dispose();
+                }
                 GC.SuppressFinalize(this);
+                this.disposed = true;
             }
             else
             {
@@ -496,11 +504,15 @@ namespace MysticMayhem.ObjectDataStorage
                 {
                     foreach (var meshpart in mesh.MeshParts)
                     {
-                        meshParts = new VertexPositionNormalTexture[meshpart.VertexBuffer.VertexCount];
-                        meshpart.VertexBuffer.GetData(meshParts);
-                        meshInd = new ushort[meshpart.IndexBuffer.IndexCount];
-                        meshpart.IndexBuffer.GetData(meshInd);
-                        indicesL.AddRange(meshInd);
+                        // Each part's own vertices and indices, which can share their buffers with
+                        // other parts; its indices count from its first vertex, so they move on by
+                        // the vertices merged before it.
+                        int stride = meshpart.VertexBuffer.VertexDeclaration.VertexStride;
+                        meshParts = new VertexPositionNormalTexture[meshpart.NumVertices];
+                        meshpart.VertexBuffer.GetData(meshpart.VertexOffset * stride, meshParts, 0, meshParts.Length, stride);
+                        meshInd = new ushort[meshpart.PrimitiveCount * 3];
+                        meshpart.IndexBuffer.GetData(meshpart.StartIndex * sizeof(ushort), meshInd, 0, meshInd.Length);
+                        indicesL.AddRange(meshInd.Select(index => (ushort)(index + verticesL.Count)));
                         verticesL.AddRange(meshParts);
                     }
                 }
@@ -529,8 +541,10 @@ namespace MysticMayhem.ObjectDataStorage
                 Vector3 normal = Vector3.Cross(side1, side2);
 
                 // Each face normal is unit length before it is summed, so every triangle counts
-                // equally toward a vertex normal, whatever its area.
-                normal.Normalize();
+                // equally toward a vertex normal, whatever its area. A zero-area triangle adds
+                // nothing.
+                if (normal != Vector3.Zero)
+                    normal.Normalize();
                 // Add the normal to the three triangle vertices.
                 vertices[indices[i * 3 + 0]].Normal += normal;
                 vertices[indices[i * 3 + 1]].Normal += normal;

@@ -544,14 +544,14 @@ namespace MysticMayhem.ObjectDataStorage
                 {
                     foreach (ModelMeshPart part in m.MeshParts)
                     {
-                        VertexPositionNormalTexture[] va = new VertexPositionNormalTexture[part.VertexBuffer.VertexCount];
-                        part.VertexBuffer.GetData(va);
-                        ushort[] ids = new ushort[part.IndexBuffer.IndexCount];
-                        part.IndexBuffer.GetData(ids);
-                        // The indices of each part are appended unchanged and do not take account
-                        // of vertices from earlier parts, so only the first part's indices point
-                        // at its own vertices.
-                        i.AddRange(ids);
+                        int stride = part.VertexBuffer.VertexDeclaration.VertexStride;
+                        VertexPositionNormalTexture[] va = new VertexPositionNormalTexture[part.NumVertices];
+                        part.VertexBuffer.GetData(part.VertexOffset * stride, va, 0, va.Length, stride);
+                        ushort[] ids = new ushort[part.PrimitiveCount * 3];
+                        part.IndexBuffer.GetData(part.StartIndex * sizeof(ushort), ids, 0, ids.Length);
+                        // Each part's indices count from its first vertex, so they move on by the
+                        // vertices of earlier parts.
+                        i.AddRange(ids.Select(id => (ushort)(id + v.Count)));
                         v.AddRange(va);
                     }
                 }
@@ -572,9 +572,9 @@ namespace MysticMayhem.ObjectDataStorage
                 Vector3 s2 = (vertices[indices[index * 3]]).Position - (vertices[indices[index * 3 + 2]]).Position;
 
                 Vector3 cross = Vector3.Cross(s1, s2);
-                // A zero-area triangle gives a zero cross product, and normalizing that yields
-                // NaN, which then spreads into the shared vertices.
-                cross.Normalize();
+                // A zero-area triangle gives a zero cross product, which adds nothing.
+                if (cross != Vector3.Zero)
+                    cross.Normalize();
                 vertices[indices[index * 3]].Normal += cross;
                 vertices[indices[index * 3 + 1]].Normal += cross;
                 vertices[indices[index * 3 + 2]].Normal += cross;

@@ -332,11 +332,14 @@ namespace MysticMayhem.ObjectDataStorage
 				{
 					foreach (ModelMeshPart part in mesh.MeshParts)
 					{
-						VertexPositionNormalTexture[] verts = new VertexPositionNormalTexture[part.VertexBuffer.VertexCount];
-						part.VertexBuffer.GetData<VertexPositionNormalTexture>(verts);
-						ushort[] ind = new ushort[part.IndexBuffer.IndexCount];
-						part.IndexBuffer.GetData(ind);
-						indicesList.AddRange(ind);
+						// The part's own vertices and indices; its indices count from its first
+						// vertex, so they move on by the vertices of earlier parts.
+						int stride = part.VertexBuffer.VertexDeclaration.VertexStride;
+						VertexPositionNormalTexture[] verts = new VertexPositionNormalTexture[part.NumVertices];
+						part.VertexBuffer.GetData<VertexPositionNormalTexture>(part.VertexOffset * stride, verts, 0, verts.Length, stride);
+						ushort[] ind = new ushort[part.PrimitiveCount * 3];
+						part.IndexBuffer.GetData(part.StartIndex * sizeof(ushort), ind, 0, ind.Length);
+						indicesList.AddRange(ind.Select(index => (ushort)(index + verticesList.Count)));
 						verticesList.AddRange(verts);
 					}
 				}
@@ -359,7 +362,8 @@ namespace MysticMayhem.ObjectDataStorage
 				// The cross product order sets which way the face normal points, so swapping v1
 				// and v2 would flip the lighting.
 				Vector3 normal = Vector3.Cross(v1, v2);
-				normal.Normalize();
+				if (normal != Vector3.Zero)
+					normal.Normalize();
 				
 				// Each vertex sums the normals of all triangles it belongs to. Normalizing
 				// afterwards averages them into a smooth normal.

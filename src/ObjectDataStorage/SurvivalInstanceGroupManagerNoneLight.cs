@@ -333,14 +333,16 @@ namespace MysticMayhem.ObjectDataStorage
                 {
                     foreach (ModelMeshPart part in mesh.MeshParts)
                     {
-                        VertexPositionNormalTexture[] partVertices = new VertexPositionNormalTexture[part.VertexBuffer.VertexCount];
+                        int stride = part.VertexBuffer.VertexDeclaration.VertexStride;
+                        VertexPositionNormalTexture[] partVertices = new VertexPositionNormalTexture[part.NumVertices];
                         
-                        part.VertexBuffer.GetData(partVertices);
-                        ushort[] partIndices = new ushort[part.IndexBuffer.IndexCount];
+                        part.VertexBuffer.GetData(part.VertexOffset * stride, partVertices, 0, partVertices.Length, stride);
+                        ushort[] partIndices = new ushort[part.PrimitiveCount * 3];
                       
-                        part.IndexBuffer.GetData(partIndices);
-                        // Parts are merged in mesh order. Indices are appended as they were read.
-                        indicesList.AddRange(partIndices);
+                        part.IndexBuffer.GetData(part.StartIndex * sizeof(ushort), partIndices, 0, partIndices.Length);
+                        // Parts are merged in mesh order. Each part's indices count from its first
+                        // vertex, so they move on by the vertices of earlier parts.
+                        indicesList.AddRange(partIndices.Select(index => (ushort)(index + verticesList.Count)));
                         verticesList.AddRange(partVertices);
                     }
                 }
@@ -360,7 +362,8 @@ namespace MysticMayhem.ObjectDataStorage
                 // The operand order of the two edges and the cross product fixes which side the
                 // normal points to. Swapping them flips the lighting.
                 Vector3 normal = Vector3.Cross(firstvec, secondvec);
-                normal.Normalize();
+                if (normal != Vector3.Zero)
+                    normal.Normalize();
                 vertices[indices[i * 3]].Normal += normal;
                 vertices[indices[i * 3 + 1]].Normal += normal;
                 vertices[indices[i * 3 + 2]].Normal += normal;
@@ -425,7 +428,9 @@ namespace MysticMayhem.ObjectDataStorage
         {
             for (int i = 0; i < ShowIDs.Count; i++)
             {
-                DisplayManager.GameItems[ShowIDs[i].Id].Update(gameTime, SurvivalLevelController.Camera3d, true);
+                // Ids removed from GameItems after setup are skipped, as in SetTransforms.
+                if (DisplayManager.GameItems.ContainsKey(ShowIDs[i].Id))
+                    DisplayManager.GameItems[ShowIDs[i].Id].Update(gameTime, SurvivalLevelController.Camera3d, true);
             }
         }
 

@@ -205,6 +205,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheCameraFrustumHoldsWhatTheCameraSees()
+        {
+            Camera camera = new Camera();
+            camera.CameraInit();
+            camera.setViewport(new Microsoft.Xna.Framework.Graphics.Viewport(0, 0, 1280, 720));
+            camera.set(new Vector3(0, 0, 5), Vector3.Zero, Vector3.Up);
+            Assert.Equal(ContainmentType.Contains, camera.Frustum.Contains(new Vector3(0, 0, -100)));
+            Assert.Equal(ContainmentType.Disjoint, camera.Frustum.Contains(new Vector3(0, 0, 10)));
+            Assert.Equal(ContainmentType.Disjoint, camera.Frustum.Contains(new Vector3(50, 0, 0)));
+        }
+
+        [Fact]
         public void SettingsSortObjectTypesForCollision()
         {
             Assert.True(Settings.IsAlterHeroPosoitionItem(ObjectType.Player));

@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using MysticMayhem;
+using MysticMayhem.ObjectDataStorage;
 using MysticMayhem.Objects;
 using Xunit;
 
@@ -18,23 +20,26 @@ namespace Game.Tests
     public partial class StartTests
     {
         /// <summary>
-        /// One mesh of two parts in one vertex buffer, as a loaded model lays them out: the first
-        /// part's vertices span 0 to 100, the second's, from vertex 2, -200 to 300.
+        /// One mesh of two parts, a triangle each, in one vertex and one index buffer, as a loaded
+        /// model can lay them out: the first part's vertices span 0 to 100, the second's, from
+        /// vertex 3 and index 3, -200 to 300; each part's indices count from its first vertex.
         /// </summary>
-        private static Model TwoPartModel()
+        private static Model TwoPartModel(string name)
         {
             GraphicsDevice device = Game1.Graphics.GraphicsDevice;
-            VertexBuffer vertices = new VertexBuffer(device, VertexPositionNormalTexture.VertexDeclaration, 4, BufferUsage.None);
-            vertices.SetData(new[] { 0f, 100f, -200f, 300f }.Select(v => new VertexPositionNormalTexture(new Vector3(v), Vector3.Up, Vector2.Zero)).ToArray());
+            VertexBuffer vertices = new VertexBuffer(device, VertexPositionNormalTexture.VertexDeclaration, 6, BufferUsage.None);
+            vertices.SetData(TwoPartPositions.Select(v => new VertexPositionNormalTexture(v, Vector3.Up, Vector2.Zero)).ToArray());
             IndexBuffer indices = new IndexBuffer(device, IndexElementSize.SixteenBits, 6, BufferUsage.None);
-            indices.SetData(new short[] { 0, 1, 0, 0, 1, 1 });
+            indices.SetData(new short[] { 0, 1, 2, 0, 1, 2 });
             List<ModelMeshPart> parts = new List<ModelMeshPart>
             {
-                new ModelMeshPart { VertexBuffer = vertices, IndexBuffer = indices, NumVertices = 2, PrimitiveCount = 1, VertexOffset = 0, StartIndex = 0 },
-                new ModelMeshPart { VertexBuffer = vertices, IndexBuffer = indices, NumVertices = 2, PrimitiveCount = 1, VertexOffset = 2, StartIndex = 3 },
+                new ModelMeshPart { VertexBuffer = vertices, IndexBuffer = indices, NumVertices = 3, PrimitiveCount = 1, VertexOffset = 0, StartIndex = 0 },
+                new ModelMeshPart { VertexBuffer = vertices, IndexBuffer = indices, NumVertices = 3, PrimitiveCount = 1, VertexOffset = 3, StartIndex = 3 },
             };
-            return new Model(device, new List<ModelBone>(), new List<ModelMesh> { new ModelMesh(device, parts) { Name = "CollisionMesh" } });
+            return new Model(device, new List<ModelBone>(), new List<ModelMesh> { new ModelMesh(device, parts) { Name = name } });
         }
+
+        private static readonly Vector3[] TwoPartPositions = { new Vector3(0), new Vector3(100), new Vector3(0, 100, 0), new Vector3(-200), new Vector3(300), new Vector3(-200, 300, -200) };
 
         /// <summary>
         /// Registers title as the level data would: an object row (move type HotLava, which no
@@ -65,7 +70,7 @@ namespace Game.Tests
             game.Until("title", () => game.Top() is Menu, 3000);
             game.Do(() =>
             {
-                Model model = TwoPartModel();
+                Model model = TwoPartModel("CollisionMesh");
                 Register("TwoParts", model, new Dictionary<AniState, int[]> { { AniState.Idle, new[] { 0, 1, 0 } } });
                 Register("NoIdle", model, new Dictionary<AniState, int[]>());
                 Register("NoRow", null, null);
@@ -109,6 +114,41 @@ namespace Game.Tests
                 {
                     DisplayManager.CollisionMeshes["P"] = shared;
                     Unregister("TwoParts", "NoIdle", "NoRow");
+                }
+            });
+        }
+
+        [Fact]
+        public void InstanceGroupsMergeEachPartOnceSkipRemovedItemsAndReleaseTheirBuffers()
+        {
+            game.Do(() =>
+            {
+                Model model = TwoPartModel("Visible");
+                foreach (object group in new object[] { new InstanceGroupManager(), new InstanceGroupManagerNonLight(), new SurvivalInstanceGroupManager(), new SurvivalInstanceGroupManagerNonLight() })
+                {
+                    object[] args = { model, null, null };
+                    group.GetType().GetMethod("GetModelVerticesAndIndices", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(group, args);
+                    VertexPositionNormalTexture[] vertices = (VertexPositionNormalTexture[])args[1];
+                    Assert.Equal(TwoPartPositions, vertices.Select(v => v.Position));
+                    Assert.Equal(new ushort[] { 0, 1, 2, 3, 4, 5 }, (ushort[])args[2]);
+                    Assert.All(vertices, v => Assert.Equal(1f, v.Normal.Length(), 3));
+                }
+
+                // An id in view that is no longer an item is passed over.
+                new SurvivalNormalManager().Update(new List<IdObject> { new IdObject { Id = -1 } }, new GameTime());
+
+                Register("TwoParts", model, new Dictionary<AniState, int[]>());
+                try
+                {
+                    InstanceGroupManager group = new InstanceGroupManager();
+                    group.Initialize("TwoParts", GroupType.Normal);
+                    group.Dispose();
+                    Assert.True(GameHarness.Private<DynamicVertexBuffer>(group, "VertexBuffer").IsDisposed);
+                    Assert.True(GameHarness.Private<IndexBuffer>(group, "IndexBuffer").IsDisposed);
+                }
+                finally
+                {
+                    Unregister("TwoParts");
                 }
             });
         }
