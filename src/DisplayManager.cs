@@ -292,8 +292,10 @@ namespace MysticMayhem
         public void RemoveAllScreens(string className)
         {
             // This is a substring match on the short type name. Every screen whose name contains
-            // the text is removed, and no UnloadContent is called for them.
+            // the text is removed, and no UnloadContent is called for them. As in RemoveScreen,
+            // they are not updated later in the same pass.
             ListTExtension.RemoveAll(screens, x => x != null && x.GetType().Name.Contains(className));
+            ListTExtension.RemoveAll(screensToUpdate, x => x != null && x.GetType().Name.Contains(className));
         }
 
         public void ResumeSounds(string className)

@@ -56,6 +56,8 @@ namespace MysticMayhem
             }
             catch (Exception)
             {
+                // A failed start stops the game here, with its cause, rather than later.
+                throw;
             }
         }
 

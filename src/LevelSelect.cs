@@ -739,12 +739,16 @@ namespace MysticMayhem
             if (IsActive)
             {
                 // The pulse step is the fraction of the 2 s fadeIn that passed this frame. scale
-                // bounces between 1.5 and 2.3, and its direction flips whenever it goes past
-                // either limit.
+                // bounces between 1.5 and 2.3: it turns down at the upper limit and up at the
+                // lower one.
                 float UPDATESPEED = (float)(gameTime.ElapsedGameTime.TotalMilliseconds / fadeIn.TotalMilliseconds);
-                if (Math.Abs(scale) >= 2.3 || Math.Abs(scale) <= 1.5)
+                if (Math.Abs(scale) >= 2.3)
                 {
-                    _toggleFont = !_toggleFont;
+                    _toggleFont = true;
+                }
+                else if (Math.Abs(scale) <= 1.5)
+                {
+                    _toggleFont = false;
                 }
                 if (_toggleFont)
                 {

@@ -126,15 +126,23 @@ namespace MysticMayhem
                 _textPosition.X = screenSpace.X;
                 _textPosition.Y = screenSpace.Y;
                 DisplayManager.SpriteBatch.Begin();
-
-                // Alpha and grey fall from 255 towards 0 at only 0.35 of the lerp rate, so at the
-                // end of the second the value is about 166 and the label never fully vanishes.
-                colorLerp = (int)MathHelper.Lerp(255f, 0, lerp * 0.35f);
-                // The origin is the measured text centre, so the label grows from 1x to 2x scale
-                // around its middle rather than its top-left corner.
-                DisplayManager.SpriteBatch.DrawString(_sf, data.Title, _textPosition, Color.FromNonPremultiplied(colorLerp, colorLerp, colorLerp, colorLerp),
-                    0, new Vector2((_sf.MeasureString(data.Title).X) * 0.5f, (_sf.MeasureString(data.Title).Y) * 0.5f), MathHelper.Lerp(1.0f, 2.0f, lerp), SpriteEffects.None, 0f);
-                DisplayManager.SpriteBatch.End();
+                try
+                {
+                    // Alpha and grey fall from 255 towards 0 at only 0.35 of the lerp rate, so at
+                    // the end of the second the value is about 166 and the label never fully
+                    // vanishes.
+                    colorLerp = (int)MathHelper.Lerp(255f, 0, lerp * 0.35f);
+                    // The origin is the measured text centre, so the label grows from 1x to 2x
+                    // scale around its middle rather than its top-left corner.
+                    DisplayManager.SpriteBatch.DrawString(_sf, data.Title, _textPosition, Color.FromNonPremultiplied(colorLerp, colorLerp, colorLerp, colorLerp),
+                        0, new Vector2((_sf.MeasureString(data.Title).X) * 0.5f, (_sf.MeasureString(data.Title).Y) * 0.5f), MathHelper.Lerp(1.0f, 2.0f, lerp), SpriteEffects.None, 0f);
+                }
+                finally
+                {
+                    // The batch is closed even when the label fails to draw, so later batches
+                    // can begin.
+                    DisplayManager.SpriteBatch.End();
+                }
                 // SpriteBatch changes the depth state, so it is put back to Default for the 3D
                 // drawing that follows.
                 Game1.Graphics.GraphicsDevice.DepthStencilState = DepthStencilState.Default;

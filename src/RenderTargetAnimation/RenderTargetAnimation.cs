@@ -70,11 +70,13 @@ namespace MysticMayhem.RenderTargetAnimation
                 
 
                 DisplayManager.SpriteBatch.End();
-
-                // Restores the back buffer as the target; skipping this leaves later drawing going
-                // into the returned texture.
-                Game1.Graphics.GraphicsDevice.SetRenderTarget(null);
             }catch(Exception ex){ }
+            finally
+            {
+                // Restores the back buffer as the target, also after a failure; skipping this
+                // leaves later drawing going into the returned texture.
+                Game1.Graphics.GraphicsDevice.SetRenderTarget(null);
+            }
 
             // Returns null when an exception occurs before the render target is created.
             return runAnimationRT;
