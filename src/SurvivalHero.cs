@@ -1330,8 +1330,6 @@ namespace MysticMayhem
                                             data.Position.Y + (SurvivalLevelController.IsFlipped ? (depth.Y - MaxJumpTime) : depth.Y),
                                             data.Position.Z);
                                         IsOnGround = true;
-                                        // bounds is cached here from the snapped box.
-                                        bounds = ModelBounds;
                                     }
                                 }
                                 else
@@ -1367,7 +1365,6 @@ namespace MysticMayhem
         #region Update / Draw
         #region Update Variables
 
-        BoundingBox bounds;
 
         #endregion
         public void Update(GameTime gameTime, Camera camera, bool withinPosition)

@@ -99,7 +99,7 @@ namespace Game.Tests
                     shot.ProjectileInit(at, 1, "TwoParts", 0);
                     Assert.Equal(at + new Vector3(3), shot.ModelBounds.Max);
 
-                    // Without idle frame info, or without a texture row, a tile is made, unmeasured.
+                    // Without idle frame info a tile is made and measured; without a texture row, made.
                     new BackgroundTextureTile().InitializeData(at, 1, 1f, "NoIdle");
                     InteractiveTile noIdle = new InteractiveTile();
                     noIdle.InitializeData(at, 1, 1f, "NoIdle");
