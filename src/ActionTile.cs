@@ -275,8 +275,7 @@ namespace MysticMayhem
         }
 
         /// <summary>
-        /// The flag set here is cleared again by SetValues, so after this call _isSurvival is
-        /// false.
+        /// The survival form: _isSurvival stays true after this call.
         /// </summary>
         public void InitializeData(Vector3 position, int id, string displayName, bool isFromSurvival)
         {
@@ -300,7 +299,6 @@ namespace MysticMayhem
 
         protected void SetValues(Vector3 position, int id, string displayName)
         {
-            this._isSurvival = false;
             moveStateYDown = false;
             moveStateYUp = false;
             this.data.Position = this.data.StartPosition = position;

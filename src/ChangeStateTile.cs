@@ -103,7 +103,6 @@ namespace MysticMayhem
         {
             data = new InternalData();
             data.InitializeData();
-            // SetValues sets _isSurvival back to false, so the true set here does not last.
             _isSurvival = true;
             SetValues(position, id, displayName);
         }
@@ -118,8 +117,6 @@ namespace MysticMayhem
 
         protected void SetValues(Vector3 position, int id, string displayName)
         {
-            _isSurvival = false;
-
             //Default state setting
             moveStateYDown = false;
             moveStateYUp = false;

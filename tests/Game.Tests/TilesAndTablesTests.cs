@@ -86,6 +86,13 @@ namespace Game.Tests
                         tile.InitializeData(at, 1, 1f, "TwoParts");
                         Assert.Equal(new BoundingBox(at - new Vector3(2), at + new Vector3(3)), tile.ModelBounds);
                     }
+                    // The survival form marks a tile as survival's.
+                    ChangeStateTile survivalTile = new ChangeStateTile();
+                    survivalTile.InitializeData(at, 1, "TwoParts", true);
+                    ActionTile survivalAction = new ActionTile();
+                    survivalAction.InitializeData(at, 1, "TwoParts", true);
+                    Assert.True(survivalTile._isSurvival && survivalAction._isSurvival);
+
                     // A move type without a handler leaves a moving tile where it is.
                     foreach (AGameObject tile in new[] { tiles[1], tiles[2], tiles[7] })
                     {
