@@ -635,7 +635,10 @@ namespace MysticMayhem.ObjectDataStorage
         {
             for (int i = 0; i < ShowIDs.Count; i++)
             {
-                DisplayManager.GameItems[ShowIDs[i].Id].Update(gameTime, LevelController.Camera3d, true);
+                // An id no longer in GameItems is passed over, as in SetTransforms, so the items
+                // after it still update.
+                if (DisplayManager.GameItems.ContainsKey(ShowIDs[i].Id))
+                    DisplayManager.GameItems[ShowIDs[i].Id].Update(gameTime, LevelController.Camera3d, true);
             }
         }
 

@@ -128,6 +128,7 @@ namespace Game.Tests
         [Fact]
         public void InstanceGroupsMergeEachPartOnceSkipRemovedItemsAndReleaseTheirBuffers()
         {
+            game.Until("title", () => game.Top() is Menu, 3000);
             game.Do(() =>
             {
                 Model model = TwoPartModel("Visible");
@@ -142,11 +143,15 @@ namespace Game.Tests
                 }
 
                 // An id in view that is no longer an item is passed over.
+                new NormalManager().Update(new List<IdObject> { new IdObject { Id = -1 } }, new GameTime());
                 new SurvivalNormalManager().Update(new List<IdObject> { new IdObject { Id = -1 } }, new GameTime());
 
                 Register("TwoParts", model, new Dictionary<AniState, int[]>());
                 try
                 {
+                    // The group builds its buffers on the device of the instancing effect a level loads.
+                    if (DisplayManager.DisplayEffect == null)
+                        DisplayManager.DisplayEffect = DisplayManager.Content.Load<Effect>("Effects\\Instance\\InstanceEffect");
                     InstanceGroupManager group = new InstanceGroupManager();
                     group.Initialize("TwoParts", GroupType.Normal);
                     group.Dispose();
