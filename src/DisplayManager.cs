@@ -294,8 +294,9 @@ namespace MysticMayhem
             // This is a substring match on the short type name. Every screen whose name contains
             // the text is removed, and no UnloadContent is called for them. As in RemoveScreen,
             // they are not updated later in the same pass.
-            ListTExtension.RemoveAll(screens, x => x != null && x.GetType().Name.Contains(className));
-            ListTExtension.RemoveAll(screensToUpdate, x => x != null && x.GetType().Name.Contains(className));
+            Func<Screen, bool> named = x => x != null && x.GetType().Name.Contains(className);
+            ListTExtension.RemoveAll(screens, named);
+            ListTExtension.RemoveAll(screensToUpdate, named);
         }
 
         public void ResumeSounds(string className)
