@@ -75,8 +75,8 @@ namespace MysticMayhem
                 if (!String.IsNullOrEmpty(inputData[8]))
                 {
                     data.Title = inputData[8];                    
-                    ObjectTextureData g = new ObjectTextureData();
-                    g.Model = DisplayManager.Content.Load<Model>(inputData[6]);
+                    ObjectTextureData textureData = new ObjectTextureData();
+                    textureData.Model = DisplayManager.Content.Load<Model>(inputData[6]);
 
                     if (!String.IsNullOrEmpty(inputData[7]))
                     {
@@ -85,28 +85,28 @@ namespace MysticMayhem
                         {
                             DisplayManager.TextureItems.Add(inputData[7], DisplayManager.Content.Load<Texture2D>(inputData[7]));
                         }
-                        g.Texture = inputData[7];
-                        g.TextureInfo = new Dictionary<AniState, int[]>();
-                        g.Dimensions = new Vector2(1024, 512);
+                        textureData.Texture = inputData[7];
+                        textureData.TextureInfo = new Dictionary<AniState, int[]>();
+                        textureData.Dimensions = new Vector2(1024, 512);
                         // Idle entry is {1024, 512, 0}, and index 1 is read as the frame count
                         // below, so 512 frames are rendered.
-                        g.TextureInfo.Add(AniState.Idle, new int[3] { 1024, 512, 0 });
+                        textureData.TextureInfo.Add(AniState.Idle, new int[3] { 1024, 512, 0 });
 
                         List<Texture2D> textures = new List<Texture2D>();
-                        for (int i = 0; i < g.TextureInfo[AniState.Idle][1]; i++)
+                        for (int i = 0; i < textureData.TextureInfo[AniState.Idle][1]; i++)
                         {
                             textures.Add(_renderAnimation.RenderAnimation(data.Title, AniState.Idle, i,
-                                SpriteEffects.None, Color.White, g));
+                                SpriteEffects.None, Color.White, textureData));
                         }
 
-                        g.AniTextures.Add(AniState.Idle, textures);
+                        textureData.AniTextures.Add(AniState.Idle, textures);
                     }
 
                     // The first dome with a given title registers its data; later ones reuse the
                     // existing entry.
                     if (!DisplayManager.TextureData.ContainsKey(inputData[8]))
                     {
-                        DisplayManager.TextureData.Add(data.Title, g);
+                        DisplayManager.TextureData.Add(data.Title, textureData);
                     }
                 }
 
@@ -215,11 +215,11 @@ namespace MysticMayhem
 
 
             //Now create the transform
-            Matrix zizi = Matrix.CreateScale(0.01f) * rotMatrix *
+            Matrix transform = Matrix.CreateScale(0.01f) * rotMatrix *
                                     Matrix.CreateTranslation(newObjPos);
 
 
-            return zizi;
+            return transform;
         }
 
         public void Draw3d(GameTime gameTime, Camera camera)
@@ -235,14 +235,14 @@ namespace MysticMayhem
 
                 foreach (ModelMesh mesh in _meshes)
                 {
-                    foreach (BasicEffect b in mesh.Effects)
+                    foreach (BasicEffect effect in mesh.Effects)
                     {
-                        b.SpecularColor = new Vector3(0.35f, 0.35f, 0.35f);
-                        b.AmbientLightColor = new Vector3(0.65f, 0.65f, 0.65f);
-                        b.DiffuseColor = new Vector3(0.65f, 0.65f, 0.65f);
-                        b.View = camera.ViewMatrix;
-                        b.Projection = camera.ProjectionMatrix;
-                        b.World = this.Transform;
+                        effect.SpecularColor = new Vector3(0.35f, 0.35f, 0.35f);
+                        effect.AmbientLightColor = new Vector3(0.65f, 0.65f, 0.65f);
+                        effect.DiffuseColor = new Vector3(0.65f, 0.65f, 0.65f);
+                        effect.View = camera.ViewMatrix;
+                        effect.Projection = camera.ProjectionMatrix;
+                        effect.World = this.Transform;
                     }
                     mesh.Draw();
                 }
