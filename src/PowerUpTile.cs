@@ -64,9 +64,9 @@ namespace MysticMayhem
                     // vertex 1 from floats 8-10.
                     for (int j = 0; j < vertexBufferSize / sizeof(float); j += vertexStride / sizeof(float))
                     {
-                        Vector3 vEnum = new Vector3(vertexData[j], vertexData[j + 1], vertexData[j + 2]);
-                        data.MinMesh = Vector3.Min(data.MinMesh, vEnum);
-                        data.MaxMesh = Vector3.Max(data.MaxMesh, vEnum);
+                        Vector3 vertex = new Vector3(vertexData[j], vertexData[j + 1], vertexData[j + 2]);
+                        data.MinMesh = Vector3.Min(data.MinMesh, vertex);
+                        data.MaxMesh = Vector3.Max(data.MaxMesh, vertex);
                     }
                 }
                 // Only the min/max extents are kept; the mesh reference is released once they are
