@@ -80,13 +80,13 @@ namespace MysticMayhem
                             // with its position as three floats, and the loop steps one stride at
                             // a time, e.g. a 32-byte stride moves 8 floats.
                             int Stride = part.VertexBuffer.VertexDeclaration.VertexStride;
-                            int VertexData = part.NumVertices * Stride;
+                            int vertexBufferSize = part.NumVertices * Stride;
                             // Each part's vertices are read from its own vertex offset, since
                             // parts can share one buffer.
-                            float[] vertexData = new float[VertexData / sizeof(float)];
+                            float[] vertexData = new float[vertexBufferSize / sizeof(float)];
                             part.VertexBuffer.GetData<float>(part.VertexOffset * Stride, vertexData, 0, vertexData.Length, sizeof(float));
 
-                            for (int i = 0; i < VertexData / sizeof(float); i += Stride / sizeof(float))
+                            for (int i = 0; i < vertexBufferSize / sizeof(float); i += Stride / sizeof(float))
                             {
                                 Vector3 v = new Vector3(vertexData[i], vertexData[i + 1], vertexData[i + 2]);
                                 data.MinMesh = Vector3.Min(data.MinMesh, v);
