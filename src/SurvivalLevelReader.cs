@@ -66,23 +66,23 @@ namespace MysticMayhem
                             {
                                 for (int i = 6; i < items.Count(); i++)
                                 {
-                                    string[] animationDepth = items[i].Split('=');
+                                    string[] animationFields = items[i].Split('=');
                                     // First pass stores frame info per state; a state that appears
                                     // twice keeps its first entry, and a three-part entry gets 0
                                     // as its third value. An entry of fewer parts is skipped.
-                                    if (animationDepth.Count() < 3)
+                                    if (animationFields.Count() < 3)
                                         continue;
-                                    AniState state = (AniState)Enum.Parse(typeof(AniState), animationDepth[0], false);
+                                    AniState state = (AniState)Enum.Parse(typeof(AniState), animationFields[0], false);
                                     if (!data.TextureInfo.ContainsKey(state))
                                     {
-                                        if (animationDepth.Count() == 3)
+                                        if (animationFields.Count() == 3)
                                         {
-                                            int[] values = new int[3] { int.Parse(animationDepth[1]), int.Parse(animationDepth[2]), 0 };
+                                            int[] values = new int[3] { int.Parse(animationFields[1]), int.Parse(animationFields[2]), 0 };
                                             data.TextureInfo.Add(state, values);
                                         }
-                                        if (animationDepth.Count() == 4)
+                                        if (animationFields.Count() == 4)
                                         {
-                                            int[] values = new int[3] { int.Parse(animationDepth[1]), int.Parse(animationDepth[2]), int.Parse(animationDepth[3]) };
+                                            int[] values = new int[3] { int.Parse(animationFields[1]), int.Parse(animationFields[2]), int.Parse(animationFields[3]) };
                                             data.TextureInfo.Add(state, values);
                                         }
                                     }
@@ -91,15 +91,15 @@ namespace MysticMayhem
                                 // failing entry is skipped alone without stopping the row.
                                 for (int i = 6; i < items.Count(); i++)
                                 {
-                                    string[] animationDepth = items[i].Split('=');
+                                    string[] animationFields = items[i].Split('=');
                                     try
                                     {
-                                        if (animationDepth.Count() == 3 || animationDepth.Count() == 4)
+                                        if (animationFields.Count() == 3 || animationFields.Count() == 4)
                                         {
                                             if (items[1] != "bodyParts")
                                             {
                                                 List<Texture2D> textures = new List<Texture2D>();
-                                                AniState inAniState = (AniState)Enum.Parse(typeof(AniState), animationDepth[0], false);
+                                                AniState inAniState = (AniState)Enum.Parse(typeof(AniState), animationFields[0], false);
                                                 // Element [1] of the stored info is the frame count:
                                                 // with "Walk=2=6" count is 6, giving 6 normal and 6
                                                 // mirrored textures.
@@ -123,7 +123,7 @@ namespace MysticMayhem
                                                         textures.Add(_renderAnimation.RenderAnimation(items[1], inAniState, p, SpriteEffects.FlipHorizontally, Color.Red, data));
                                                 }
 
-                                                AniState outAniState = (AniState)Enum.Parse(typeof(AniState), ((string)animationDepth[0]).ToString(), true);
+                                                AniState outAniState = (AniState)Enum.Parse(typeof(AniState), ((string)animationFields[0]).ToString(), true);
                                                 data.AniTextures.Add(outAniState, textures);
                                             }
                                         }
