@@ -81,7 +81,7 @@ namespace MysticMayhem
                 // Idle frame data holds at least two entries; the second is the frame count.
                 if (DisplayManager.TextureData[data.Title].TextureInfo != null &&
                     DisplayManager.TextureData[data.Title].TextureInfo.ContainsKey(AniState.Idle))
-                    data.MaxFrameCount = (int)DisplayManager.TextureData[data.Title].TextureInfo[AniState.Idle][1];
+                    data.MaxFrameCount = DisplayManager.TextureData[data.Title].TextureInfo[AniState.Idle][1];
 
                 // A third entry supplies a display override, and the first a Y offset.
                 if (DisplayManager.TextureData[data.Title].TextureInfo != null &&

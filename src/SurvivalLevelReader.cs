@@ -123,7 +123,7 @@ namespace MysticMayhem
                                                         textures.Add(_renderAnimation.RenderAnimation(items[1], inAniState, p, SpriteEffects.FlipHorizontally, Color.Red, data));
                                                 }
 
-                                                AniState outAniState = (AniState)Enum.Parse(typeof(AniState), ((string)animationFields[0]).ToString(), true);
+                                                AniState outAniState = (AniState)Enum.Parse(typeof(AniState), animationFields[0], true);
                                                 data.AniTextures.Add(outAniState, textures);
                                             }
                                         }

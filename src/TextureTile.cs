@@ -127,7 +127,7 @@ namespace MysticMayhem
             data.ID = id;
             data.Title = displayName;
             data.IsJumping = false;
-            data.Type = (ObjectType)DisplayManager.Models[data.Title].Type;
+            data.Type = DisplayManager.Models[data.Title].Type;
             Initialize();
             
             data.CurrentState = AniState.Idle;
