@@ -41,8 +41,8 @@ namespace MysticMayhem
             m_bUpdateMatrices = true;
 
             _rect = new Rectangle(1, 1, 1, 1);
-            _rect.X = ((MapLocation.X.ToInt()) * 10);
-            _rect.Y = ((MapLocation.Y.ToInt()) * 10);
+            _rect.X = MapLocation.X.ToInt() * 10;
+            _rect.Y = MapLocation.Y.ToInt() * 10;
             _rect.Width = 10;
             _rect.Height = 10;
             _modelBounds = new BoundingBox();

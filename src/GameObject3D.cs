@@ -139,8 +139,8 @@ namespace MysticMayhem
                         DisplayManager.TextureData.Add(inputData[7], objModel);
                     }
 
-                    DisplayManager.Models[data.Title] = new ModelSettings() { Type = (ObjectType.Other) };
-                    data.Type = ((ObjectType.Other));
+                    DisplayManager.Models[data.Title] = new ModelSettings() { Type = ObjectType.Other };
+                    data.Type = ObjectType.Other;
                 }
                 #endif
 
@@ -172,7 +172,7 @@ namespace MysticMayhem
             catch (Exception) { throw; }
 
             data.IsJumping = false;
-            data.CurrentState = (AniState.Idle);
+            data.CurrentState = AniState.Idle;
 
             Initialize();
         }
@@ -236,7 +236,7 @@ namespace MysticMayhem
                         effect.SpecularPower = 120;
                         effect.PreferPerPixelLighting = true;
                         effect.Projection = camera.ProjectionMatrix;
-                        effect.World = (Transform);
+                        effect.World = Transform;
                         if (isLevel)
                         {
                             switch (LevelType)
