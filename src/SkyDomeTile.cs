@@ -60,8 +60,7 @@ namespace MysticMayhem
         {
             try
             {                
-                // Parse errors are swallowed, so fields set before the failure are kept and the
-                // rest stay at their defaults.
+                // A parse error stops the row and is passed on to the caller by the catch below.
                 data = new InternalData();
                 _renderAnimation = new RenderTargetAnimation.RenderTargetAnimation();
                 data.InitializeData();
