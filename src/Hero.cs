@@ -1816,7 +1816,7 @@ namespace MysticMayhem
             this.modelSettings = DisplayManager.Models["PF"];
             this.modelSettings.Facing = (data.SetFacingLocation.Equals(SpriteEffects.None)) ? "R" : "L";
 
-            this.isReset = (data.SetFacingLocation.Equals(SpriteEffects.FlipHorizontally));
+            this.isFacingLeft = (data.SetFacingLocation.Equals(SpriteEffects.FlipHorizontally));
 
             go = new Projectile();
 
@@ -1824,7 +1824,7 @@ namespace MysticMayhem
             // Position.Y and the box bottom; for example, Y 2.0 with a bottom of 1.7 gives 1.85.
             go.ProjectileInit(data.SetFacingLocation.Equals(SpriteEffects.None) ? new Vector3(data.Position.X + 0.25f, (data.Position.Y + ModelBounds.Min.Y) * 0.5f, data.Position.Z) : new Vector3(data.Position.X - 0.25f, (data.Position.Y + ModelBounds.Min.Y) * 0.5f, data.Position.Z),
                                     LevelController.MaxID, "PF",
-                                    data.ID, 0f, 0f, (this.isReset) ? -0.07f : 0.07f, (this.isReset) ? new Vector3(0f, MathHelper.ToRadians(180), 0f) : new Vector3());
+                                    data.ID, 0f, 0f, (this.isFacingLeft) ? -0.07f : 0.07f, (this.isFacingLeft) ? new Vector3(0f, MathHelper.ToRadians(180), 0f) : new Vector3());
 
             DisplayManager.ProjectileItems.AddItem(go);
 
@@ -1832,7 +1832,7 @@ namespace MysticMayhem
 
         private Projectile go;
         private ModelSettings modelSettings;
-        private bool isReset;
+        private bool isFacingLeft;
 
 
 
