@@ -1289,25 +1289,25 @@ namespace MysticMayhem
                                      || //Added this object check too which means a collision when the platform is set to smash (like a side crusher)
                                      ((CollisionType == ObjectType.MovePlatformY) && DisplayManager.MovingGameItems[item].PlatformMoveType == PlatformMoveType.Smash)))
                                 {
-                                    float tempX = 0f;
+                                    float horizontalOffset = 0f;
 
                                     switch (CollisionType)
                                     {
                                         //User controlled platform, move down
                                         case ObjectType.UserMovePlatformLeft:
-                                            tempX -= 0.02f;
+                                            horizontalOffset -= 0.02f;
                                             break;
 
                                         //User controlled platform, move up
                                         case ObjectType.UserMovePlatformRight:
-                                            tempX += 0.02f;
+                                            horizontalOffset += 0.02f;
                                             break;
                                     }
 
                                     // The hero is moved by the full depth.X, plus the
                                     // user-platform carry. Compare CheckNormal, which scales the
                                     // push depending on facing.
-                                    this.Position = new Vector3(data.Position.X + depth.X + tempX, data.Position.Y, data.Position.Z);
+                                    this.Position = new Vector3(data.Position.X + depth.X + horizontalOffset, data.Position.Y, data.Position.Z);
                                     bounds = this.ModelBounds;
 
 
@@ -1606,23 +1606,23 @@ namespace MysticMayhem
                                 {
                                     if (Settings.IsColliablePlatform(CollisionType) && !CollisionType.Equals(ObjectType.Ladder))
                                     {
-                                        float tempX = 0f;
+                                        float horizontalOffset = 0f;
 
                                         switch (CollisionType)
                                         {
                                             //User controlled platform, move down
                                             case ObjectType.UserMovePlatformLeft:
-                                                tempX -= 0.02f;
+                                                horizontalOffset -= 0.02f;
                                                 break;
 
                                             //User controlled platform, move up
                                             case ObjectType.UserMovePlatformRight:
-                                                tempX += 0.02f;
+                                                horizontalOffset += 0.02f;
                                                 break;
                                         }
 
                                         //The bounding offsets will cause the player to fall off the ends of the blocks
-                                        this.Position = new Vector3(data.Position.X + ((data.SetFacingLocation.Equals(SpriteEffects.None)) ? (depth.X - (0.01f)) : (depth.X * 0.34f)) + tempX, data.Position.Y, data.Position.Z);
+                                        this.Position = new Vector3(data.Position.X + ((data.SetFacingLocation.Equals(SpriteEffects.None)) ? (depth.X - (0.01f)) : (depth.X * 0.34f)) + horizontalOffset, data.Position.Y, data.Position.Z);
                                         bounds = this.ModelBounds;
 
                                     }
