@@ -639,7 +639,7 @@ namespace MysticMayhem
                         Quad = objQuad,
                         Name = state,
                         Position = Vector3.Zero,
-                        Rotation = new Vector3(0, 0, (float)Misc.Util.random.Next((int)MathHelper.ToRadians(0), (int)MathHelper.ToRadians(360))),
+                        Rotation = new Vector3(0, 0, Misc.Util.random.Next((int)MathHelper.ToRadians(0), (int)MathHelper.ToRadians(360))),
                         EndCounter = TimeSpan.FromSeconds(5),
                         Scale = Vector3.One
                     });
