@@ -675,7 +675,7 @@ namespace MysticMayhem
                 //Set the transform matricies
                 SetTransform();
 
-                //It is level 1 so pop a compass which will display progress and direction
+                //It is level 1 so the compass, which displays progress and direction, pops up once the mission text is read
                 if (LevelController.Level == 1)
                 {
                     isCompassShown = false;
@@ -692,7 +692,7 @@ namespace MysticMayhem
                 }
                 else
                 {
-                    //hide compass
+                    //show compass
                     isCompassShown = true;
 
                     //Mission Statement
@@ -1987,7 +1987,7 @@ namespace MysticMayhem
         private string shootText;
 
         /// <summary>
-        /// Adds a lerped value to add a flashing white to the character when shot
+        /// Adds a lerped value to add a flashing red to the character when shot
         /// </summary>
         private float lerpValue = 0;
 
@@ -2201,7 +2201,7 @@ namespace MysticMayhem
                 showState = Misc.Util.SetGunState(data.CurrentState, data.IsShooting);
 
 
-                //if facing the right side
+                //if facing the left side
                 if ((data.SetFacingLocation.Equals(SpriteEffects.FlipHorizontally)))
                 {
                     // Left-facing frames are stored after the right-facing ones. With 6 frames,
@@ -2255,7 +2255,7 @@ namespace MysticMayhem
                 {
                     data.FrameNumber = (this._fallFrameCounter.Counter % DisplayManager.TextureData["DUST"].TextureInfo[AniState.Idle][1]);
 
-                    //if facing the right side
+                    //if facing the left side
                     if ((data.SetFacingLocation.Equals(SpriteEffects.FlipHorizontally)))
                         data.FrameNumber += DisplayManager.TextureData["DUST"].TextureInfo[AniState.Idle][1];
 
