@@ -307,7 +307,7 @@ namespace MysticMayhem
         Matrix backScale;
 
         float lerpValue;
-        int m;
+        int particleIndex;
         Matrix tempRotation;
         Vector2 depth;
 
@@ -924,7 +924,7 @@ namespace MysticMayhem
         {
             if (!data.IsFinallyDead && !data.IsDead)
             {
-                m = 0;
+                particleIndex = 0;
 
                 BackgroundDisplayPositions.ForEach(bg =>
                 {
@@ -950,7 +950,7 @@ namespace MysticMayhem
                     DisplayManager.RimEffect.Parameters["Rim_End"].SetValue(lerpValue);
                     DisplayManager.RimEffect.Parameters["Rim_Multiplier"].SetValue(lerpValue);
                     DisplayManager.RimEffect.Parameters["Alpha"].SetValue(lerpValue);
-                    DisplayManager.RimEffect.Parameters["Rim_Color"].SetValue(SwapColor(m).ToVector4());
+                    DisplayManager.RimEffect.Parameters["Rim_Color"].SetValue(SwapColor(particleIndex).ToVector4());
 
                     DisplayManager.RimEffect.Parameters["Texture"].SetValue(DisplayManager.TextureData["SURP"].AniTextures[bg.Type][0]);
 
@@ -962,7 +962,7 @@ namespace MysticMayhem
                         PrimitiveType.TriangleList,
                         bg.Quad.Vertices, 0, 4,
                         bg.Quad.Indexes, 0, 2);
-                    m++;
+                    particleIndex++;
                 }
                     );
 
