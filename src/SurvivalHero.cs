@@ -446,8 +446,8 @@ namespace MysticMayhem
 
                 foreach (AniState state in _states)
                 {
-                    BasicEffect w = new BasicEffect(Game1.Graphics.GraphicsDevice);
-                    w.TextureEnabled = true;
+                    BasicEffect partEffect = new BasicEffect(Game1.Graphics.GraphicsDevice);
+                    partEffect.TextureEnabled = true;
 
                     Quad q = new Quad();
                     q.Initialize(Vector3.Zero, Vector3.Backward, Vector3.Up, pieceX, pieceY);
@@ -460,7 +460,7 @@ namespace MysticMayhem
                            new Vector3(0, 0, Misc.Util.random.Next(0, 360)),
                         EndCounter = TimeSpan.FromSeconds(10),
                         Scale = Vector3.One,
-                        Effect = w
+                        Effect = partEffect
                     });
                 }
 
