@@ -1263,7 +1263,7 @@ namespace MysticMayhem
                                     data.WarningOutput = "You Need a Key to Continue";
                                 }
                                 // A door returns before the platform push, so the hero is never
-                                // pushed out of it. Only one key, removed by the value 1, is used
+                                // pushed out of it. Only one key, the first in the list, is used
                                 // per door.
                                 return;
                             case ObjectType.CheckPoint:
