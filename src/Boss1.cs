@@ -16,7 +16,7 @@ namespace MysticMayhem
         #region Variables
         private List<BossBody> bodies;
 
-        private int rand;
+        private int offsetIndex;
         private float offSet;
 
         private float elapsed;
@@ -183,7 +183,7 @@ namespace MysticMayhem
             data.Type = DisplayManager.Models[data.Title].Type;
             data.IsJumping = false;
             // Starting at -1 makes the first bottom turn pick offset index 0, i.e. -1.5.
-            rand = -1;
+            offsetIndex = -1;
             offSet = 0;
 
             this.Initialize();
@@ -220,9 +220,9 @@ namespace MysticMayhem
                 {
                     data.MoveState = !data.MoveState;
 
-                    rand = (1 + rand) % 3;
+                    offsetIndex = (1 + offsetIndex) % 3;
 
-                    switch (rand)
+                    switch (offsetIndex)
                     {
                         case 0:
                             offSet = -1.5f;
