@@ -23,7 +23,7 @@ namespace MysticMayhem
 
         private bool isShot;
 
-        private Projectile p;
+        private Projectile projectile;
 
         private TextItem go;
 
@@ -362,11 +362,11 @@ namespace MysticMayhem
                 // Every spawned item takes the next shared ID so IDs stay unique across the level.
                 LevelController.MaxID = LevelController.MaxID + 1;
                 DisplayManager.AudioSystem.PlaySound("fireball");
-                p = new Projectile();
+                projectile = new Projectile();
                 // Facing right shoots +.05 per frame with no model turn; facing left shoots -.05
                 // with the model turned 120 on Y.
-                p.ProjectileInit(Position, LevelController.MaxID, "PF", data.ID, 0, 0, data.Rotation.Y == MathHelper.PiOver2 * 2 ? .050f : -.050f, data.Rotation.Y == MathHelper.PiOver2 * 2 ? new Vector3(0, 0, 0) : new Vector3(0, 120, 0));
-                DisplayManager.ProjectileItems.AddItem(p);
+                projectile.ProjectileInit(Position, LevelController.MaxID, "PF", data.ID, 0, 0, data.Rotation.Y == MathHelper.PiOver2 * 2 ? .050f : -.050f, data.Rotation.Y == MathHelper.PiOver2 * 2 ? new Vector3(0, 0, 0) : new Vector3(0, 120, 0));
+                DisplayManager.ProjectileItems.AddItem(projectile);
             }
         }
 

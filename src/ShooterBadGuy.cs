@@ -39,7 +39,7 @@ namespace MysticMayhem
         private BoundingBox bounds;
         private IGameObject3D g;
         private Explode explode;
-        private Projectile p;          
+        private Projectile projectile;          
         private bool isShot;
         private float lerpValue;        
         private TextItem go; 
@@ -220,15 +220,15 @@ namespace MysticMayhem
                 // MaxID is bumped before use so every spawned object gets a fresh ID.
                 LevelController.MaxID += 1;                
                 DisplayManager.AudioSystem.PlaySound("fireball");
-                p = new Projectile();                
+                projectile = new Projectile();                
                 // Facing right fires at +0.05 with no rotation; facing left fires at -0.05 with
                 // the projectile turned 120 on Y.
-                p.ProjectileInit(this.Position, LevelController.MaxID, "PF", this.data.ID, 
+                projectile.ProjectileInit(this.Position, LevelController.MaxID, "PF", this.data.ID, 
                     0,
                     0,
                     data.SetFacingLocation == SpriteEffects.FlipHorizontally ? 0.05f : -0.05f,
                     data.SetFacingLocation == SpriteEffects.FlipHorizontally ? new Vector3(0, 0, 0) : new Vector3(0, 120, 0));
-                DisplayManager.ProjectileItems.AddItem(p);
+                DisplayManager.ProjectileItems.AddItem(projectile);
             }
 
             #endregion

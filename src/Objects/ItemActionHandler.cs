@@ -538,7 +538,7 @@ namespace MysticMayhem.Objects
     /// </summary>
     public class VerticalShootAction : IActionHandler
     {
-        private Projectile p;
+        private Projectile projectile;
 
         public void PerformAction(ref InternalData data, ref bool performMove, GameTime gameTime)
         {
@@ -547,12 +547,12 @@ namespace MysticMayhem.Objects
                 if (data.CanShoot)
                 {
                     //shoot and set can shoot false
-                    p = new Projectile();
-                    p.ProjectileInitY(data.Position, LevelController.MaxID, "PF", data.ID, 0f, 0f, data.SetFacingLocation == SpriteEffects.FlipHorizontally ? 0.05f : -.05f,
+                    projectile = new Projectile();
+                    projectile.ProjectileInitY(data.Position, LevelController.MaxID, "PF", data.ID, 0f, 0f, data.SetFacingLocation == SpriteEffects.FlipHorizontally ? 0.05f : -.05f,
                         data.SetFacingLocation == SpriteEffects.FlipHorizontally ? new Vector3(0f, 0f, 0f) : new Vector3(0, 120, 0));
                     data.CanShoot = false;
 
-                    DisplayManager.ProjectileItems.AddItem(p);
+                    DisplayManager.ProjectileItems.AddItem(projectile);
 
                     DisplayManager.AudioSystem.PlaySound("fireball");
                 }
@@ -580,7 +580,7 @@ namespace MysticMayhem.Objects
     /// </summary>
     public class RightShootAction : IActionHandler
     {
-        private Projectile p;
+        private Projectile projectile;
 
         public void PerformAction(ref InternalData data, ref bool performMove, GameTime gameTime)
         {
@@ -590,12 +590,12 @@ namespace MysticMayhem.Objects
                 if (data.CanShoot)
                 {
                     //shoot and set can shoot false
-                    p = new Projectile();
-                    p.ProjectileInit(data.Position, LevelController.MaxID, "PF", data.ID, 0f, 0f, .05f,
+                    projectile = new Projectile();
+                    projectile.ProjectileInit(data.Position, LevelController.MaxID, "PF", data.ID, 0f, 0f, .05f,
                         data.SetFacingLocation == SpriteEffects.FlipHorizontally ? new Vector3(0f, 0f, 0f) : new Vector3(0, 120, 0));
                     data.CanShoot = false;
 
-                    DisplayManager.ProjectileItems.AddItem(p);
+                    DisplayManager.ProjectileItems.AddItem(projectile);
                     DisplayManager.AudioSystem.PlaySound("fireball");
 
                 }
@@ -620,7 +620,7 @@ namespace MysticMayhem.Objects
     /// </summary>
     public class LeftShootAction : IActionHandler
     {
-        private Projectile p;
+        private Projectile projectile;
 
         public void PerformAction(ref InternalData data, ref bool performMove, GameTime gameTime)
         {
@@ -630,12 +630,12 @@ namespace MysticMayhem.Objects
                 if (data.CanShoot)
                 {
                     //shoot and set can shoot false
-                    p = new Projectile();
-                    p.ProjectileInit(data.Position, LevelController.MaxID, "PF", data.ID, 0f, 0f, -.05f,
+                    projectile = new Projectile();
+                    projectile.ProjectileInit(data.Position, LevelController.MaxID, "PF", data.ID, 0f, 0f, -.05f,
                         data.SetFacingLocation == SpriteEffects.FlipHorizontally ? new Vector3(0f, 0f, 0f) : new Vector3(0, 120, 0));
                     data.CanShoot = false;
 
-                    DisplayManager.ProjectileItems.AddItem(p);
+                    DisplayManager.ProjectileItems.AddItem(projectile);
 
                     DisplayManager.AudioSystem.PlaySound("fireball");
                 }
