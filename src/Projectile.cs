@@ -20,7 +20,7 @@ namespace MysticMayhem
         private Vector3 _previousPosition;
         private ObjectType _type;
         public float Min;
-        public float Max;
+        public float ShooterID;
         public float _speed;
         public float TempX;
         private float _tempY;
@@ -338,7 +338,7 @@ namespace MysticMayhem
         bool isYmove = false;
         /// <summary>
         /// The tempX argument is not used. The end X is start X + 12 * speed, so X = 5 with speed
-        /// 0.5 ends at 11. Max keeps the shooter id so CheckCollisions can skip it.
+        /// 0.5 ends at 11. ShooterID keeps the shooter id so CheckCollisions can skip it.
         /// </summary>
         public void ProjectileInit(Vector3 position, int id, string displayName, int fromId, float tempX, float tempY, float speed, Vector3 rotation)
         {
@@ -351,7 +351,7 @@ namespace MysticMayhem
             m_rotation = new Vector3(0, 0, 0);
             m_isVisible = true;
             _ID = id;
-            this.Max = fromId;
+            this.ShooterID = fromId;
             _title = displayName;
             _type = DisplayManager.Models[this.Title].Type;
             _isJumping = false;
@@ -379,7 +379,7 @@ namespace MysticMayhem
             m_rotation = new Vector3(0, 0, 0);
             m_isVisible = true;
             _ID = id;
-            this.Max = fromId;
+            this.ShooterID = fromId;
             _title = displayName;
             _type = DisplayManager.Models[this.Title].Type;
             _isJumping = false;
@@ -402,7 +402,7 @@ namespace MysticMayhem
             m_rotation = new Vector3(0, 0, 0);
             m_isVisible = true;
             _ID = id;
-            this.Max = fromId;
+            this.ShooterID = fromId;
             _title = displayName;
             _type = DisplayManager.Models[_title].Type;
             _isJumping = false;

@@ -138,7 +138,7 @@ namespace MysticMayhem.Objects
 		#region Collision Management
 
 		/// <summary>
-		/// Ignores projectiles whose Max equals id, so a shooter is not hit by its own shots. Stops
+		/// Ignores projectiles whose ShooterID equals id, so a shooter is not hit by its own shots. Stops
 		/// at the first hit.
 		/// </summary>
 		public bool CheckCollisions(BoundingBox modelBounds, int id, bool isDead)
@@ -149,7 +149,7 @@ namespace MysticMayhem.Objects
 				{
 					if (Childs[x] != null)
 					{
-						if (Childs[x].ModelBounds.Intersects(modelBounds) && !Childs[x].IsFinallyDead && Childs[x].Max != id && !Childs[x].IsDead && Childs[x].CurrentState != AniState.Hit)
+						if (Childs[x].ModelBounds.Intersects(modelBounds) && !Childs[x].IsFinallyDead && Childs[x].ShooterID != id && !Childs[x].IsDead && Childs[x].CurrentState != AniState.Hit)
 						{
 							Childs[x].SetState(AniState.Hit);
 							Childs[x].IsFinallyDead = true;

@@ -277,7 +277,7 @@ namespace Game.Tests
                 shooter.SetState(AniState.Dead);
                 shooter.Update(new GameTime(), null, true);
                 Assert.Equal(AniState.Dead, shooter.Data.CurrentState);
-                Assert.DoesNotContain(DisplayManager.ProjectileItems.Childs, p => p != null && p.Max == shooter.Data.ID);
+                Assert.DoesNotContain(DisplayManager.ProjectileItems.Childs, p => p != null && p.ShooterID == shooter.Data.ID);
             });
             WalkTo(4.3f, "coins");
             game.Do(() => Hero.Data.Health = 10);

@@ -292,7 +292,7 @@ namespace Game.Tests
                 game.Until("shot over", () => !Hero.Data.IsShooting, 200);
             }
             Assert.Equal(70, game.Read(() => Boss.Health));
-            game.Until("the boss fires back", () => DisplayManager.ProjectileItems.Childs.Any(p => p != null && p.Max == Boss.Data.ID), 3000);
+            game.Until("the boss fires back", () => DisplayManager.ProjectileItems.Childs.Any(p => p != null && p.ShooterID == Boss.Data.ID), 3000);
 
             // The last hit (health lowered by the test) kills it for 100000 and ends the level.
             game.Do(() => Boss.Data.Health = 10);
