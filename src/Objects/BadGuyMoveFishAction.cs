@@ -16,7 +16,7 @@ namespace MysticMayhem.Objects
         private float jumpHeight = 5f;
         private TimeSpan rotationTimer = TimeSpan.Zero;
         private float elapsed;
-        private float temp;
+        private float cycleFraction;
 
         public void PerformAction(ref InternalData data, ref bool performMove, GameTime gameTime)
         {
@@ -27,19 +27,19 @@ namespace MysticMayhem.Objects
                 elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds * 0.07f;
                 // Fraction of the 4-second cycle, 0 at reset and 1 when the timer reaches four
                 // seconds.
-                temp = ((float)rotationTimer.Ticks / (float)TimeSpan.FromSeconds(4).Ticks);
+                cycleFraction = ((float)rotationTimer.Ticks / (float)TimeSpan.FromSeconds(4).Ticks);
 
                 if (data.MoveState)
                 {
                     data.SetFacingLocation = SpriteEffects.FlipHorizontally;
                     data.TempX += 1.1f * elapsed;
-                    _tempPos = MathHelper.Lerp(0, MathHelper.ToRadians(360), temp);
+                    _tempPos = MathHelper.Lerp(0, MathHelper.ToRadians(360), cycleFraction);
                 }
                 else
                 {
                     data.SetFacingLocation = SpriteEffects.None;
                     data.TempX -= 1.1f * elapsed;
-                    _tempPos = MathHelper.Lerp(MathHelper.ToRadians(360), 0, temp);
+                    _tempPos = MathHelper.Lerp(MathHelper.ToRadians(360), 0, cycleFraction);
                 }
                 // At 4 seconds the cycle restarts; the modulo keeps the counter from growing
                 // without bound.

@@ -9,7 +9,7 @@ namespace MysticMayhem.Objects
     public class BadGuyMoveFollowAction : IBadGuyActionHandler
     {
         private float elapsed;
-        private Vector3 tempX;
+        private Vector3 nextPosition;
 
         public void PerformAction(ref InternalData data, ref bool performMove, GameTime gameTime)
         {
@@ -20,14 +20,14 @@ namespace MysticMayhem.Objects
                 {
                     // Lerp by a frame-scaled fraction eases in, covering 40% of the gap per second
                     // at most.
-                    tempX = Vector3.Lerp(data.Position, Vector3.Add(LevelController.Player.Position, new Vector3(LevelController.Player.Position.X >= data.Position.X ? 1 : -1, 0, 0)), elapsed);
+                    nextPosition = Vector3.Lerp(data.Position, Vector3.Add(LevelController.Player.Position, new Vector3(LevelController.Player.Position.X >= data.Position.X ? 1 : -1, 0, 0)), elapsed);
                 }
                 else
                 {
                     // The recoil pulls toward a point 2 below, ten times faster.
-                    tempX = Vector3.Lerp(data.Position, Vector3.Add(data.Position, new Vector3(0, -2, 0)), elapsed * 10);
+                    nextPosition = Vector3.Lerp(data.Position, Vector3.Add(data.Position, new Vector3(0, -2, 0)), elapsed * 10);
                 }
-                data.Position = new Vector3(tempX.X, tempX.Y, data.Position.Z);
+                data.Position = new Vector3(nextPosition.X, nextPosition.Y, data.Position.Z);
             }
             else
             {

@@ -14,7 +14,7 @@ namespace MysticMayhem.Objects
         private float jumpHeight = 0.3f;
         private TimeSpan jumpTimer = TimeSpan.Zero;
         private float elapsed;
-        private float temp;
+        private float cycleFraction;
 
         public void PerformAction(ref InternalData data, ref bool performMove, GameTime gameTime)
         {
@@ -23,27 +23,27 @@ namespace MysticMayhem.Objects
                 jumpTimer += gameTime.ElapsedGameTime;
                 elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds * 0.3f;
                 // Fraction of a 6-second jump cycle.
-                temp = ((float)jumpTimer.Ticks / (float)TimeSpan.FromSeconds(6).Ticks);
+                cycleFraction = ((float)jumpTimer.Ticks / (float)TimeSpan.FromSeconds(6).Ticks);
 
-                bool test = Misc.Util.WithinXPosition(data.Position, data.StartPosition, 3f);
-                if (data.MoveState && test)
+                bool nearStart = Misc.Util.WithinXPosition(data.Position, data.StartPosition, 3f);
+                if (data.MoveState && nearStart)
                 {                    
                    // True when the player is to the left, so the frog steps toward smaller X.
-                   bool oddDirection = data.Position.X > LevelController.Player.Position.X ? true : false;
+                   bool playerOnLeft = data.Position.X > LevelController.Player.Position.X ? true : false;
                    data.CurrentState = AniState.Jump;
-                   data.SetFacingLocation = oddDirection ? SpriteEffects.None : SpriteEffects.FlipHorizontally;
+                   data.SetFacingLocation = playerOnLeft ? SpriteEffects.None : SpriteEffects.FlipHorizontally;
                    // Stops stepping inside 0.09 of the player's X so it does not jitter across
                    // them.
                    if (!Misc.Util.WithinXPosition(data.Position.X, LevelController.Player.Position.X, 0.09f))
-                        data.TempX = oddDirection ? data.TempX - elapsed : data.TempX + elapsed;
+                        data.TempX = playerOnLeft ? data.TempX - elapsed : data.TempX + elapsed;
 
-                   _tempPos = MathHelper.Lerp(0, MathHelper.ToRadians(360), temp);
+                   _tempPos = MathHelper.Lerp(0, MathHelper.ToRadians(360), cycleFraction);
                 }
                 else
                 {
                     data.CurrentState = AniState.Idle;
-                    if(test)
-                        _tempPos = MathHelper.Lerp( MathHelper.ToRadians(360), 0, temp);
+                    if(nearStart)
+                        _tempPos = MathHelper.Lerp( MathHelper.ToRadians(360), 0, cycleFraction);
                 }
 
                 // Converts the phase into a jump height between 0 and 0.3, always at or above the
