@@ -20,7 +20,7 @@ namespace MysticMayhem.Objects
 		private Explode explode;
 		#endregion
 
-		List<IdObject> data = new List<IdObject>();
+		List<IdObject> nearbyObjects = new List<IdObject>();
 		#region Constructors
 
 		public ProjectileManager()
@@ -47,15 +47,15 @@ namespace MysticMayhem.Objects
 
 				if (Childs[x] != null && !Childs[x].IsFinallyDead)
 				{
-					data.Clear();
-					LevelController.CollisionTree.GetObjects(Childs[x].Rect, ref data);
-					if (data.Count > 0)
+					nearbyObjects.Clear();
+					LevelController.CollisionTree.GetObjects(Childs[x].Rect, ref nearbyObjects);
+					if (nearbyObjects.Count > 0)
 					{
 						// Player-type objects hit the projectile unless titled CP, L or D. A hit
 						// projectile skips its own Update this frame.
-						if (data.Any(q => DisplayManager.Models[q.Title].Type == ObjectType.Player && q.Title != "CP" && q.Title != "L" && q.Title != "D"))
+						if (nearbyObjects.Any(q => DisplayManager.Models[q.Title].Type == ObjectType.Player && q.Title != "CP" && q.Title != "L" && q.Title != "D"))
 						{
-							if (data.Any(q => q.Title == "BTY"))
+							if (nearbyObjects.Any(q => q.Title == "BTY"))
 							{
 								if (btyHurtTimer <= TimeSpan.Zero)
 								{
