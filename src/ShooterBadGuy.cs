@@ -56,8 +56,8 @@ namespace MysticMayhem
             _rect = new Rectangle(1, 1, 1, 1);
             // Rectangle is in map cells scaled by 10, e.g. map location (3, 4) gives a 10x10 rect
             // at (30, 40).
-            _rect.X = (int)MapLocation.X.ToInt() * 10;
-            _rect.Y = (int)MapLocation.Y.ToInt() * 10;
+            _rect.X = MapLocation.X.ToInt() * 10;
+            _rect.Y = MapLocation.Y.ToInt() * 10;
             _rect.Width = 10;
             _rect.Height = 10;;
 

@@ -48,7 +48,7 @@ namespace MysticMayhem.Objects
 
                 // Converts the phase into a jump height between 0 and 0.3, always at or above the
                 // start Y.
-                _tempPos = Math.Abs((float)System.Math.Sin((float)_tempPos * Math.PI) * jumpHeight);
+                _tempPos = Math.Abs((float)System.Math.Sin(_tempPos * Math.PI) * jumpHeight);
                 // Near the ground the hop reads as idle even mid-cycle.
                 if (_tempPos <= 0.1f)
                 {
