@@ -28,7 +28,7 @@ namespace MysticMayhem.Objects
         public void MenuReset(Vector2 position)
         {
             // The random value is already in radians, so multiplying by 2π gives an angle from 0
-            // up to about 4π, still a full circle.
+            // up to 4π² (about 39.5), going round the circle a little over six times.
             double rad = (6.283185307179586 * Misc.Util.RandomBetween(MathHelper.ToRadians(0), MathHelper.ToRadians(360)));
             double dist = Misc.Util.RandomBetween(350, 500);
             // Angle 0 points up on screen because Y is negated cosine; the end is rounded to whole
