@@ -797,8 +797,8 @@ namespace MysticMayhem
                 boxDisplayOffset = 50;
                 // The black box is drawn 20 scale units larger than the gray one, which leaves a
                 // black border around it. Both grow by scaleBox, from 220/200 up to about 430/410.
-                DisplayManager.SpriteBatch.Draw(_singlePixelTexture, new Vector2(Game1.Graphics.GraphicsDevice.Viewport.TitleSafeArea.Right * 0.50f + boxDisplayOffset, Game1.Graphics.GraphicsDevice.Viewport.Height * 0.50f + 25), null, Color.Black, 0, new Vector2(_singlePixelTexture.Width * 0.50f, _singlePixelTexture.Height * 0.50f), 220 + (float)scaleBox, SpriteEffects.None, 0);
-                DisplayManager.SpriteBatch.Draw(_singlePixelTexture, new Vector2(Game1.Graphics.GraphicsDevice.Viewport.TitleSafeArea.Right * 0.50f + boxDisplayOffset, Game1.Graphics.GraphicsDevice.Viewport.Height * 0.50f + 25), null, Color.Gray, 0, new Vector2(_singlePixelTexture.Width * 0.50f, _singlePixelTexture.Height * 0.50f), 200 + (float)scaleBox, SpriteEffects.None, 0);
+                DisplayManager.SpriteBatch.Draw(_singlePixelTexture, new Vector2(Game1.Graphics.GraphicsDevice.Viewport.TitleSafeArea.Right * 0.50f + boxDisplayOffset, Game1.Graphics.GraphicsDevice.Viewport.Height * 0.50f + 25), null, Color.Black, 0, new Vector2(_singlePixelTexture.Width * 0.50f, _singlePixelTexture.Height * 0.50f), 220 + scaleBox, SpriteEffects.None, 0);
+                DisplayManager.SpriteBatch.Draw(_singlePixelTexture, new Vector2(Game1.Graphics.GraphicsDevice.Viewport.TitleSafeArea.Right * 0.50f + boxDisplayOffset, Game1.Graphics.GraphicsDevice.Viewport.Height * 0.50f + 25), null, Color.Gray, 0, new Vector2(_singlePixelTexture.Width * 0.50f, _singlePixelTexture.Height * 0.50f), 200 + scaleBox, SpriteEffects.None, 0);
                 DisplayManager.SpriteBatch.Draw(_creditsBack, new Rectangle(safeArea.Left, safeArea.Top + 105, safeArea.Width - 40, safeArea.Height - 200), null, boxShade);
             }
 

@@ -706,7 +706,7 @@ namespace MysticMayhem
         public override void LoadContent()
         {
             if (DisplayManager.Content == null)
-                DisplayManager.Content = new ContentManager(((Microsoft.Xna.Framework.GameComponent)this.DisplayManager).Game.Services, "Content");
+                DisplayManager.Content = new ContentManager(this.DisplayManager.Game.Services, "Content");
 
             Boss = null;
             Settings.IsSaved = false;
@@ -719,11 +719,11 @@ namespace MysticMayhem
             DisplayManager.TextItems = new TextManager();
             DisplayManager.ProjectileItems = new ProjectileManager();
 
-            DisplayManager.RimEffect = (Effect)DisplayManager.Content.Load<Effect>("Effects\\Instance\\RimEffect");
-            DisplayManager.DisplayEffect = (Effect)DisplayManager.Content.Load<Effect>("Effects\\Instance\\InstanceEffect");
-            DisplayManager.DisplayEffectNonLight = (Effect)DisplayManager.Content.Load<Effect>("Effects\\Instance\\NonLightInstanceEffect");
+            DisplayManager.RimEffect = DisplayManager.Content.Load<Effect>("Effects\\Instance\\RimEffect");
+            DisplayManager.DisplayEffect = DisplayManager.Content.Load<Effect>("Effects\\Instance\\InstanceEffect");
+            DisplayManager.DisplayEffectNonLight = DisplayManager.Content.Load<Effect>("Effects\\Instance\\NonLightInstanceEffect");
             Hud = new HUD();
-            Hud.HUDInit(((Microsoft.Xna.Framework.GameComponent)this.DisplayManager).Game.Services);
+            Hud.HUDInit(this.DisplayManager.Game.Services);
             _isRunning = false;
 
 
@@ -848,11 +848,11 @@ namespace MysticMayhem
             distinctModelItemsMovingList = null;
             distinctModelItemsList = null;
 
-            cameraPosition = new Vector3((float)Player.Position.X, (float)Player.Position.Y, 5f);
-            lookPosition = new Vector3((float)Player.Position.X, (float)Player.Position.Y, (float)Player.Position.Z);
+            cameraPosition = new Vector3(Player.Position.X, Player.Position.Y, 5f);
+            lookPosition = new Vector3(Player.Position.X, Player.Position.Y, Player.Position.Z);
             PlaySounds();
 
-            ((Microsoft.Xna.Framework.GameComponent)this.DisplayManager).Game.ResetElapsedTime();
+            this.DisplayManager.Game.ResetElapsedTime();
             // hasBoss is set only when the map has built a Boss with data, since Boss is cleared
             // to null at the start of this load. Every later Boss call is guarded by hasBoss.
             if (Boss != null && Boss.Data != null)
@@ -937,7 +937,7 @@ namespace MysticMayhem
                         // lerpAmount is the fraction of the one-second turn elapsed so far, e.g.
                         // 250 ms of 1000 ms gives 0.25. It is not clamped, so one long frame can
                         // push it just past 1 before the check below ends the turn.
-                        lerpAmount = (float)((float)ChangeCameraTimer.Ticks / (float)ChangeCameraFinish.Ticks);
+                        lerpAmount = (float)ChangeCameraTimer.Ticks / (float)ChangeCameraFinish.Ticks;
                         // Off a ladder the look target swings sideways by -0.5 plus the new
                         // direction, e.g. -1.5 when direction is -1. Facing a ladder it stays on X
                         // and moves one unit back in Z instead.
@@ -956,7 +956,7 @@ namespace MysticMayhem
                     else if (isRotatingRight)
                     {
                         ChangeCameraTimer += gameTime.ElapsedGameTime;
-                        lerpAmount = (float)((float)ChangeCameraTimer.Ticks / (float)ChangeCameraFinish.Ticks);
+                        lerpAmount = (float)ChangeCameraTimer.Ticks / (float)ChangeCameraFinish.Ticks;
                         // This mirrors the left turn with +0.5, so direction 1 gives an offset of
                         // 1.5 and direction -1 gives -0.5.
                         startLookOffset = seenLadder ? 0 : 0.5f + direction;
@@ -973,7 +973,7 @@ namespace MysticMayhem
                     {
 
                         ChangeCameraTimer += gameTime.ElapsedGameTime;
-                        lerpAmount = (float)((float)ChangeCameraTimer.Ticks / (float)ChangeCameraFinish.Ticks);
+                        lerpAmount = (float)ChangeCameraTimer.Ticks / (float)ChangeCameraFinish.Ticks;
                         startLookOffset = 0.5f;
                         endLookOffset = -0.5f;
                         // Left and Down count as facing left. The same rule sets direction when

@@ -141,7 +141,7 @@ namespace MysticMayhem
         {
            
 
-            survivalBackground = (SurvivalBackgroundTextureTile)new SurvivalBackgroundTextureTile();
+            survivalBackground = new SurvivalBackgroundTextureTile();
 
             DisplayManager.NearbyLights = new List<Light>();
 
