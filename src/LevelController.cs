@@ -1096,7 +1096,7 @@ namespace MysticMayhem
                 }
                 // The camera is set every active frame, including during turns and the rise, from
                 // whichever values the branches above produced.
-                Camera3d.@set(cameraPosition, lookPosition, Vector3.Up);
+                Camera3d.set(cameraPosition, lookPosition, Vector3.Up);
 
                 
             }

@@ -903,7 +903,7 @@ namespace MysticMayhem
 
                 // The camera is set every active frame, even when the hero is hidden or the run
                 // has stopped, so the view keeps the last lerped position.
-                Camera3d.@set(cameraPosition, lookPosition, UpLook);
+                Camera3d.set(cameraPosition, lookPosition, UpLook);
             }
             base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
         }
