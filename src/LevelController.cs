@@ -251,8 +251,8 @@ namespace MysticMayhem
                         }
 
                     }
-                    float yOffset;
-                    float xOffset;
+                    float cameraOffset;
+                    float lookOffset;
                     if (!DisplayManager.IsFirstPersonView)
                     {
 
@@ -490,19 +490,19 @@ namespace MysticMayhem
                         {
                             cameraLookAtFirstPerson.Y += 0.02f;
                         }
-                        yOffset = -0.1f;
-                        xOffset = 0.1f;
-                        // xOffset places the look target ahead of the hero and yOffset places the
-                        // camera behind, both along direction. The names do not mean the axes.
+                        cameraOffset = -0.1f;
+                        lookOffset = 0.1f;
+                        // lookOffset places the look target ahead of the hero and cameraOffset
+                        // places the camera behind, both along X in the facing direction.
                         if (direction < 0)
                         {
-                            xOffset = -0.1f;
-                            yOffset = 0.1f;
+                            lookOffset = -0.1f;
+                            cameraOffset = 0.1f;
                         }
-                        lookPosition = new Vector3(Player.Position.X + xOffset, Player.Position.Y + 0.1f + (cameraLookAtFirstPerson.Y), Player.Position.Z);
+                        lookPosition = new Vector3(Player.Position.X + lookOffset, Player.Position.Y + 0.1f + (cameraLookAtFirstPerson.Y), Player.Position.Z);
                         // The small sine term on X sways the camera height as the hero walks, by
                         // at most 0.004.
-                        cameraPosition = new Vector3(Player.Position.X + yOffset, Player.Position.Y + 0.1f - (float)(Math.Sin(Player.Position.X * Math.PI) * 2) * 0.002f, Player.Position.Z);
+                        cameraPosition = new Vector3(Player.Position.X + cameraOffset, Player.Position.Y + 0.1f - (float)(Math.Sin(Player.Position.X * Math.PI) * 2) * 0.002f, Player.Position.Z);
                     }
                     // The hero falls back to a resting animation when no button is pressed while
                     // walking, after a jump, when stopped on the first frame, or when SkyFall has
