@@ -86,7 +86,7 @@ namespace MysticMayhem
         Vector3 cameraPosition = Vector3.Zero;
         Vector3 cameraPositionPrev = Vector3.Zero;
 
-        Vector3 heroPositionPrev = Vector3.Zero;
+        Vector3 heroMovementPrev = Vector3.Zero;
 
         Vector3 lookPosition = Vector3.Zero;
 
@@ -396,7 +396,7 @@ namespace MysticMayhem
                         cameraPosition = Vector3.Lerp(cameraPosition, new Vector3(Player.Position.X + 1.4f, -0.7f, 8f), 10 * (float)gameTime.ElapsedGameTime.TotalSeconds);
 
                         UpLook = Vector3.Up;
-                        heroPositionPrev = _heroMovement;
+                        heroMovementPrev = _heroMovement;
                         cameraPositionPrev = cameraPosition;
                     }
                     else
