@@ -545,11 +545,11 @@ namespace MysticMayhem
 
             ItemTitles.ForEach(delegate(String mn)
             {
-                IInstanceManager im = new SurvivalInstanceGroupManagerNonLight();
+                IInstanceManager instanceGroupManager = new SurvivalInstanceGroupManagerNonLight();
 
-                im.Initialize(mn,GroupType.Normal);
-                _instanceGroupManagerItems.Add(im);
-                im = null;
+                instanceGroupManager.Initialize(mn,GroupType.Normal);
+                _instanceGroupManagerItems.Add(instanceGroupManager);
+                instanceGroupManager = null;
             });
 
             var MovingItemTitles = DisplayManager.MovingGameItems.Select(x => x.Value.Title).Distinct().ToList();
@@ -557,17 +557,17 @@ namespace MysticMayhem
             MovingItemTitles.ForEach(delegate(String mmn)
             {
                 
-                    IInstanceManager imr = new SurvivalInstanceGroupManagerNonLight();
+                    IInstanceManager instanceGroupManager = new SurvivalInstanceGroupManagerNonLight();
                     // Moving models whose model name holds "wind" use the lit group manager; all
                     // others use the non-lit one. TextureData must hold every moving title, or the
                     // lookup throws.
                     if (DisplayManager.TextureData[mmn].ModelName.ToLower().Contains("wind"))
                     {
-                        imr = new SurvivalInstanceGroupManager();
+                        instanceGroupManager = new SurvivalInstanceGroupManager();
                     }
-                imr.Initialize(mmn, GroupType.Moving);
-                _instanceGroupManagerMovingItems.Add(imr);
-                imr = null;
+                instanceGroupManager.Initialize(mmn, GroupType.Moving);
+                _instanceGroupManagerMovingItems.Add(instanceGroupManager);
+                instanceGroupManager = null;
                 
                     
                 
@@ -577,10 +577,10 @@ namespace MysticMayhem
             PowerUpItemTitles.ForEach(delegate(String pun)
             {
 
-                IInstanceManager iprn = new SurvivalInstanceGroupManagerNonLight();
-                iprn.Initialize(pun,GroupType.PowerUps);
-                _instanceGroupManagerPowerUpItems.Add(iprn);
-                iprn = null;
+                IInstanceManager instanceGroupManager = new SurvivalInstanceGroupManagerNonLight();
+                instanceGroupManager.Initialize(pun,GroupType.PowerUps);
+                _instanceGroupManagerPowerUpItems.Add(instanceGroupManager);
+                instanceGroupManager = null;
             });
 
 
