@@ -535,8 +535,8 @@ namespace MysticMayhem.ObjectDataStorage
         /// <param name="indices"></param>
         private void GetModelVerticesAndIndices(Model model, out VertexPositionNormalTexture[] vertices, out ushort[] indices)
         {
-            List<VertexPositionNormalTexture> v = new List<VertexPositionNormalTexture>();
-            List<ushort> i = new List<ushort>();
+            List<VertexPositionNormalTexture> vertexList = new List<VertexPositionNormalTexture>();
+            List<ushort> indexList = new List<ushort>();
             foreach (ModelMesh m in model.Meshes)
             {
                 // The mesh named CollisionMesh is left out so it never shows on screen.
@@ -545,19 +545,19 @@ namespace MysticMayhem.ObjectDataStorage
                     foreach (ModelMeshPart part in m.MeshParts)
                     {
                         int stride = part.VertexBuffer.VertexDeclaration.VertexStride;
-                        VertexPositionNormalTexture[] va = new VertexPositionNormalTexture[part.NumVertices];
-                        part.VertexBuffer.GetData(part.VertexOffset * stride, va, 0, va.Length, stride);
-                        ushort[] ids = new ushort[part.PrimitiveCount * 3];
-                        part.IndexBuffer.GetData(part.StartIndex * sizeof(ushort), ids, 0, ids.Length);
+                        VertexPositionNormalTexture[] partVertices = new VertexPositionNormalTexture[part.NumVertices];
+                        part.VertexBuffer.GetData(part.VertexOffset * stride, partVertices, 0, partVertices.Length, stride);
+                        ushort[] partIndices = new ushort[part.PrimitiveCount * 3];
+                        part.IndexBuffer.GetData(part.StartIndex * sizeof(ushort), partIndices, 0, partIndices.Length);
                         // Each part's indices count from its first vertex, so they move on by the
                         // vertices of earlier parts.
-                        i.AddRange(ids.Select(id => (ushort)(id + v.Count)));
-                        v.AddRange(va);
+                        indexList.AddRange(partIndices.Select(index => (ushort)(index + vertexList.Count)));
+                        vertexList.AddRange(partVertices);
                     }
                 }
             }
-            vertices = v.ToArray();
-            indices = i.ToArray();
+            vertices = vertexList.ToArray();
+            indices = indexList.ToArray();
             for (int vertCount = 0; vertCount < vertices.Length; vertCount++)
             {
                 // The stored normals are zeroed first because the face normals below are added to
