@@ -1159,8 +1159,8 @@ namespace MysticMayhem
                     }
 
                     // The fail or new-high-score choice uses the scores captured on the first
-                    // frame, not the live ones. Line 1016 overwrites SurvivalScore, so comparing
-                    // live values would flip to "FAIL!!" on the next frame.
+                    // frame, not the live ones. The else branch below overwrites SurvivalScore, so
+                    // comparing live values would flip to "FAIL!!" on the next frame.
                     if (_tempSurvivalHighScore >= _tempSurvivalScore)
                     {
                         Util.DrawShadowText(DisplayManager.SpriteBatch, _sfLarge, "FAIL!!", new Vector2(Game1.Graphics.GraphicsDevice.Viewport.Width * 0.50f + 250 - _sfLarge.MeasureString("FAIL!!").X * 0.50f, 400), Color.Red, Color.White, _scale, _sfLarge.MeasureString("NEW HIGH SCORE!!") * 0.50f);
