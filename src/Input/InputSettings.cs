@@ -66,7 +66,7 @@ namespace MysticMayhem.Input
         /// Returns the keyboard key tied to a button. Any button not listed falls back to Space,
         /// which is also the key FromInput reads for Start.
         /// </summary>
-        public static Keys ButtonPressed(ButtonMap key)
+        public static Keys KeyForButton(ButtonMap key)
         {
             switch (key)
             {
@@ -94,7 +94,7 @@ namespace MysticMayhem.Input
         {
             for (int i = 0; i < checkButtons.Length; i++)
             {
-                var isKeyUp = gamePad.IsButtonUp(checkButtons[i]) && keyboard.IsKeyUp(ButtonPressed(checkButtons[i]));
+                var isKeyUp = gamePad.IsButtonUp(checkButtons[i]) && keyboard.IsKeyUp(KeyForButton(checkButtons[i]));
   
                 if (isKeyUp)
                 {

@@ -47,7 +47,7 @@ namespace MysticMayhem.Input
         /// Maps a ButtonMap to its keyboard key. Up, Down and every other value fall through to
         /// Space.
         /// </summary>
-        public static Keys ButtonPressed(ButtonMap key)
+        public static Keys KeyForButton(ButtonMap key)
         {
             switch (key)
             {
@@ -82,7 +82,7 @@ namespace MysticMayhem.Input
             for (int i = 0; i < checkButtons.Length; i++)
             {
                 // True when neither the pad button nor its key is held.
-                bool keyDown = gamePad.IsButtonUp(checkButtons[i]) && keyboard.IsKeyUp(ButtonPressed(checkButtons[i]));
+                bool keyDown = gamePad.IsButtonUp(checkButtons[i]) && keyboard.IsKeyUp(KeyForButton(checkButtons[i]));
 
                 if (keyDown)
                 {
