@@ -82,9 +82,9 @@ namespace MysticMayhem.Input
             for (int i = 0; i < checkButtons.Length; i++)
             {
                 // True when neither the pad button nor its key is held.
-                bool keyDown = gamePad.IsButtonUp(checkButtons[i]) && keyboard.IsKeyUp(KeyForButton(checkButtons[i]));
+                bool isKeyUp = gamePad.IsButtonUp(checkButtons[i]) && keyboard.IsKeyUp(KeyForButton(checkButtons[i]));
 
-                if (keyDown)
+                if (isKeyUp)
                 {
                     // A button differs from its previous state only after FromInput marked it
                     // Pressed. Releasing it restores Released, which re-arms it for the next
