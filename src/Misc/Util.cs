@@ -53,12 +53,12 @@ namespace MysticMayhem.Misc
             float halfWidthB = (rectB.Max.X - rectB.Min.X) / 2.0f;
             float halfHeightB = (rectB.Max.Y - rectB.Min.Y) / 2.0f;
 
-            Vector3 mx = (rectA.Min + rectA.Max) / 2.0f;
-            Vector3 mn = (rectB.Min + rectB.Max) / 2.0f;
-            float centerAx = mx.X;
-            float centerAy = mx.Y;
-            float centerBx = mn.X;
-            float centerBy = mn.Y;
+            Vector3 centerA = (rectA.Min + rectA.Max) / 2.0f;
+            Vector3 centerB = (rectB.Min + rectB.Max) / 2.0f;
+            float centerAx = centerA.X;
+            float centerAy = centerA.Y;
+            float centerBx = centerB.X;
+            float centerBy = centerB.Y;
 
             // Calculate current and minimum-non-intersecting distances between centers.
             float distanceX = centerAx - centerBx;
