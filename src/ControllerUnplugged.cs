@@ -77,8 +77,8 @@ namespace MysticMayhem
             DisplayManager.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
 
             // The image is stretched to fill the whole viewport whatever its own size.
-            DisplayManager.SpriteBatch.Draw(_display, new Rectangle(0, 0, (int)Game1.Graphics.GraphicsDevice.Viewport.Width,
-                (int)Game1.Graphics.GraphicsDevice.Viewport.Height), Color.White);
+            DisplayManager.SpriteBatch.Draw(_display, new Rectangle(0, 0, Game1.Graphics.GraphicsDevice.Viewport.Width,
+                Game1.Graphics.GraphicsDevice.Viewport.Height), Color.White);
 
             DisplayManager.SpriteBatch.End();
         }

@@ -350,9 +350,9 @@ namespace MysticMayhem
             Misc.Util.DrawShadowText(DisplayManager.SpriteBatch, _sfLrg, "NEXT", new Vector2(safeArea.Left + 160 + _sfLrg.MeasureString("NEXT").X * 0.5f, safeArea.Bottom - 60), Color.Black, Color.White,1f, new Vector2(0, 0));
             
 
-            Misc.Util.DrawShadowText(DisplayManager.SpriteBatch, _sf, "Example Games © 2012", new Vector2(safeArea.Right - (float) _sf.MeasureString("Example Games © 2012").X - 60, Game1.Graphics.GraphicsDevice.Viewport.Height - 80),Color.Black, Color.White, 1.2f, new Vector2(_sf.MeasureString("games.example").X*0.5f, _sf.MeasureString("games.example").Y*0.5f));
+            Misc.Util.DrawShadowText(DisplayManager.SpriteBatch, _sf, "Example Games © 2012", new Vector2(safeArea.Right - _sf.MeasureString("Example Games © 2012").X - 60, Game1.Graphics.GraphicsDevice.Viewport.Height - 80),Color.Black, Color.White, 1.2f, new Vector2(_sf.MeasureString("games.example").X*0.5f, _sf.MeasureString("games.example").Y*0.5f));
             
-            Misc.Util.DrawShadowText(DisplayManager.SpriteBatch, _sf, "games.example", new Vector2(safeArea.Right - (float)_sf.MeasureString("games.example").X - 60, Game1.Graphics.GraphicsDevice.Viewport.Height - 60), Color.Black, Color.White, 1.2f, new Vector2(_sf.MeasureString("games.example").X * 0.5f, _sf.MeasureString("games.example").Y * 0.5f));
+            Misc.Util.DrawShadowText(DisplayManager.SpriteBatch, _sf, "games.example", new Vector2(safeArea.Right - _sf.MeasureString("games.example").X - 60, Game1.Graphics.GraphicsDevice.Viewport.Height - 60), Color.Black, Color.White, 1.2f, new Vector2(_sf.MeasureString("games.example").X * 0.5f, _sf.MeasureString("games.example").Y * 0.5f));
 
             DisplayManager.SpriteBatch.End();
         }

@@ -897,7 +897,7 @@ namespace MysticMayhem
                     {
                         // The angle advances 1 radian every 1.5 s. The orbit ends once it passes 6
                         // radians, a little under a full turn, so it takes about 9 seconds.
-                        rotationPosition += (double)gameTime.ElapsedGameTime.TotalMilliseconds / 1500d;
+                        rotationPosition += gameTime.ElapsedGameTime.TotalMilliseconds / 1500d;
                         CurrentPosition = MoveCircle(center, 120, rotationPosition);
                         EyeLocation = new Vector3(30.6f, -15.5f, 19.5f);
 

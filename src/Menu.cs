@@ -851,7 +851,7 @@ namespace MysticMayhem
             // the cursor uses the pulsing scale.
             for (int i = 0; i < selectStates[highlight].Count(); i++)
             {
-                Vector2 origin = new Vector2((float)_sfLrg.MeasureString(states[selectStates[highlight][i]].StateText).X / 2,
+                Vector2 origin = new Vector2(_sfLrg.MeasureString(states[selectStates[highlight][i]].StateText).X / 2,
                                            _sfLrg.MeasureString(states[selectStates[highlight][i]].StateText).Y / 2);
                 if (subhighlight == i)
                 {
@@ -887,8 +887,8 @@ namespace MysticMayhem
 
 
 
-            Util.DrawShadowText(DisplayManager.SpriteBatch, _sf, "AlmeVex Studios © 2012", new Vector2(safeArea.Right - (float)_sf.MeasureString("AlmeVex Studios © 2012").X - 60, (float)(Game1.Graphics.GraphicsDevice.Viewport.Height - 80)), Color.Black, Color.White, 1.2f, new Vector2((float)_sf.MeasureString("almevexstudios.com").X * .5f, (float)_sf.MeasureString("almevexstudios.com").Y * .5f));
-            Util.DrawShadowText(DisplayManager.SpriteBatch, _sf, "almevexstudios.com", new Vector2(safeArea.Right - (float)_sf.MeasureString("almevexstudios.com").X - 60, (float)(Game1.Graphics.GraphicsDevice.Viewport.Height - 60)), Color.Black, Color.White, 1.2f, new Vector2((float)_sf.MeasureString("almevexstudios.com").X * .5f, (float)_sf.MeasureString("almevexstudios.com").Y * .5f));
+            Util.DrawShadowText(DisplayManager.SpriteBatch, _sf, "AlmeVex Studios © 2012", new Vector2(safeArea.Right - _sf.MeasureString("AlmeVex Studios © 2012").X - 60, (float)(Game1.Graphics.GraphicsDevice.Viewport.Height - 80)), Color.Black, Color.White, 1.2f, new Vector2(_sf.MeasureString("almevexstudios.com").X * .5f, _sf.MeasureString("almevexstudios.com").Y * .5f));
+            Util.DrawShadowText(DisplayManager.SpriteBatch, _sf, "almevexstudios.com", new Vector2(safeArea.Right - _sf.MeasureString("almevexstudios.com").X - 60, (float)(Game1.Graphics.GraphicsDevice.Viewport.Height - 60)), Color.Black, Color.White, 1.2f, new Vector2(_sf.MeasureString("almevexstudios.com").X * .5f, _sf.MeasureString("almevexstudios.com").Y * .5f));
             
            
             DisplayManager.SpriteBatch.End();

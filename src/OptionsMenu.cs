@@ -246,7 +246,7 @@ namespace MysticMayhem
             DisplayManager.OldKeyPressMapping[DisplayManager.ManagingPause] = TimeSpan.Zero;
             safeArea = Game1.Graphics.GraphicsDevice.Viewport.TitleSafeArea;
 
-            DisplayManager.Content = new ContentManager(((GameComponent)DisplayManager).Game.Services, "Content");
+            DisplayManager.Content = new ContentManager(DisplayManager.Game.Services, "Content");
 
             _sfLrg = DisplayManager.Content.Load<SpriteFont>(@"Fonts\ArcadeClassicHuge");
             _sf = DisplayManager.Content.Load<SpriteFont>(@"Fonts\ArcadeClassic");
@@ -272,7 +272,7 @@ namespace MysticMayhem
                             Util.RandomBetween(1, 300)
                 });
 
-            ((GameComponent)DisplayManager).Game.ResetElapsedTime();
+            DisplayManager.Game.ResetElapsedTime();
         }
 
         public void SetStart()

@@ -34,7 +34,7 @@ namespace MysticMayhem
 
             data.Title = displayName;
             textTime = TimeSpan.Zero;
-            data.Type = (ObjectType)MysticMayhem.DisplayManager.Models[data.Title].Type;
+            data.Type = MysticMayhem.DisplayManager.Models[data.Title].Type;
             data.IsVisible = true;
             data.Position = data.StartPosition = position;
             data.ID = id;
@@ -66,7 +66,7 @@ namespace MysticMayhem
 
             data.Title = displayName;
             textTime = TimeSpan.Zero;
-            data.Type = (ObjectType)MysticMayhem.DisplayManager.Models[data.Title].Type;
+            data.Type = MysticMayhem.DisplayManager.Models[data.Title].Type;
             data.IsVisible = true;
             data.Position = data.StartPosition = position;
             data.ID = id;

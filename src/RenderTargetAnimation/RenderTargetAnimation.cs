@@ -65,7 +65,7 @@ namespace MysticMayhem.RenderTargetAnimation
                 try
                 {
                     DisplayManager.SpriteBatch.Draw(DisplayManager.TextureItems[objectTextureData.Texture], Vector2.Zero, sourceRectangle,
-                                     color, 0.0f, origin, (float)1, flipState, 0.0f);
+                                     color, 0.0f, origin, 1f, flipState, 0.0f);
                 }catch(Exception ex){ }
                 
 
