@@ -545,9 +545,7 @@ namespace MysticMayhem
             // A new ContentManager is created each time this screen loads. UnloadContent does
             // nothing, so it is not unloaded here.
             DisplayManager.Content = new ContentManager(DisplayManager.Game.Services, "Content");
-            LevelSelect t = this;
-            Viewport e = Game1.Graphics.GraphicsDevice.Viewport;
-            t.safeArea = e.TitleSafeArea;
+            safeArea = Game1.Graphics.GraphicsDevice.Viewport.TitleSafeArea;
 
             _sfLrg = DisplayManager.Content.Load<SpriteFont>("Fonts\\ArcadeClassicLarge");
             _sf = DisplayManager.Content.Load<SpriteFont>("Fonts\\ArcadeClassic");
