@@ -777,13 +777,13 @@ namespace MysticMayhem
                         BoxTimer = TimeSpan.Zero;
                     }
 
-                    // The glide between two level spots lasts 500 ms. num rises from 0 to 1 over
+                    // The glide between two level spots lasts 500 ms. progress rises from 0 to 1 over
                     // that time and can go slightly above 1 on the last frame, because the elapsed
                     // time is added before the ratio is computed.
                     if (CurrentTimer < TimeSpan.FromMilliseconds(500))
                     {
                         CurrentTimer += gameTime.ElapsedGameTime;
-                        float num = (float)CurrentTimer.Ticks / (float)TimeSpan.FromMilliseconds(500).Ticks;
+                        float progress = (float)CurrentTimer.Ticks / (float)TimeSpan.FromMilliseconds(500).Ticks;
                         float dist = Vector3.Distance(levels[originalHighlight].mapLocation, levels[highlight].mapLocation);
 
                         double[] getOffset1 = GetOffsetDistance(levels[originalHighlight]);
@@ -800,13 +800,13 @@ namespace MysticMayhem
                         // position.
                         if (dist > 0)
                         {
-                            CurrentPosition = Vector3.Lerp(moveTowards1, moveTowards2, num);
-                            EyeLocation = Vector3.Lerp(levels[originalHighlight].mapLocation, levels[highlight].mapLocation, num);
+                            CurrentPosition = Vector3.Lerp(moveTowards1, moveTowards2, progress);
+                            EyeLocation = Vector3.Lerp(levels[originalHighlight].mapLocation, levels[highlight].mapLocation, progress);
                         }
                         else
                         {
-                            CurrentPosition = Vector3.Lerp(moveTowards2, moveTowards1, num);
-                            EyeLocation = Vector3.Lerp(levels[highlight].mapLocation, levels[originalHighlight].mapLocation, num);
+                            CurrentPosition = Vector3.Lerp(moveTowards2, moveTowards1, progress);
+                            EyeLocation = Vector3.Lerp(levels[highlight].mapLocation, levels[originalHighlight].mapLocation, progress);
                         }
                     }
                     // This is checked after the glide step so that the frame which reaches 500 ms
@@ -824,12 +824,12 @@ namespace MysticMayhem
                     if (BoxTimer < TimeSpan.FromSeconds(1))
                     {
                         BoxTimer += gameTime.ElapsedGameTime;
-                        float num = (float)BoxTimer.Ticks / (float)TimeSpan.FromSeconds(1).Ticks;
+                        float progress = (float)BoxTimer.Ticks / (float)TimeSpan.FromSeconds(1).Ticks;
 
                         // This lerps from the current scaleBox toward 210, using a factor that
                         // grows, so the box eases out and reaches 210 by 1 s. The drawn box sizes
                         // are 190 or 170 plus this value.
-                        scaleBox = MathHelper.Lerp(scaleBox, 210, num);
+                        scaleBox = MathHelper.Lerp(scaleBox, 210, progress);
                     }
 
                     // StaticTimer is never reset in the shown code, so this glide plays only once,
@@ -838,7 +838,7 @@ namespace MysticMayhem
                     if (StaticTimer <= TimeSpan.FromMilliseconds(500))
                     {
                         StaticTimer += gameTime.ElapsedGameTime;
-                        float num = (float)StaticTimer.Ticks / (float)TimeSpan.FromMilliseconds(500).Ticks;
+                        float progress = (float)StaticTimer.Ticks / (float)TimeSpan.FromMilliseconds(500).Ticks;
                         float dist = Vector3.Distance(levels[originalHighlight].mapLocation, levels[highlight].mapLocation);
 
                         double[] getOffset1 = GetOffsetDistance(levels[originalHighlight]);
@@ -848,13 +848,13 @@ namespace MysticMayhem
                         Vector3 moveTowards2 = new Vector3((float)getOffset2[0], (dist > 0 && originalHighlight != highlight ? levels[originalHighlight].mapLocation.Y : levels[highlight].mapLocation.Y) - 1, (float)getOffset2[1]);
                         if (dist > 0)
                         {
-                            CurrentPosition = Vector3.Lerp(moveTowards1, moveTowards2, num);
-                            EyeLocation = Vector3.Lerp(levels[originalHighlight].mapLocation, levels[highlight].mapLocation, num);
+                            CurrentPosition = Vector3.Lerp(moveTowards1, moveTowards2, progress);
+                            EyeLocation = Vector3.Lerp(levels[originalHighlight].mapLocation, levels[highlight].mapLocation, progress);
                         }
                         else
                         {
-                            CurrentPosition = Vector3.Lerp(moveTowards2, moveTowards1, num);
-                            EyeLocation = Vector3.Lerp(levels[highlight].mapLocation, levels[originalHighlight].mapLocation, num);
+                            CurrentPosition = Vector3.Lerp(moveTowards2, moveTowards1, progress);
+                            EyeLocation = Vector3.Lerp(levels[highlight].mapLocation, levels[originalHighlight].mapLocation, progress);
                         }
                     }
                 }
@@ -879,9 +879,9 @@ namespace MysticMayhem
                         // The descent from the top view to the orbit start takes 3 seconds.
                         // MoveCircle with angle 0 puts the start 120 units toward -Z from the
                         // center.
-                        float num = (float)PreviewTimer.Ticks / (float)TimeSpan.FromSeconds(3).Ticks;
+                        float progress = (float)PreviewTimer.Ticks / (float)TimeSpan.FromSeconds(3).Ticks;
 
-                        CurrentPosition = Vector3.Lerp(from, moveTo, num);
+                        CurrentPosition = Vector3.Lerp(from, moveTo, progress);
                         float dist = Vector3.Distance(PreviewPosition, moveTo);
                         EyeLocation = new Vector3(30.6f, -15.5f, 19.5f);
 
@@ -909,7 +909,7 @@ namespace MysticMayhem
                         if (CurrentTimer < TimeSpan.FromMilliseconds(500))
                         {
                             CurrentTimer += gameTime.ElapsedGameTime;
-                            float num = (float)CurrentTimer.Ticks / (float)TimeSpan.FromMilliseconds(500).Ticks;
+                            float progress = (float)CurrentTimer.Ticks / (float)TimeSpan.FromMilliseconds(500).Ticks;
                             float dist = Vector3.Distance(levels[originalHighlight].mapLocation, levels[highlight].mapLocation);
 
                             double[] getOffset1 = GetOffsetDistance(levels[originalHighlight]);
@@ -920,13 +920,13 @@ namespace MysticMayhem
 
                             if (dist > 0)
                             {
-                                CurrentPosition = Vector3.Lerp(moveTowards1, moveTowards2, num);
-                                EyeLocation = Vector3.Lerp(levels[originalHighlight].mapLocation, levels[highlight].mapLocation, num);
+                                CurrentPosition = Vector3.Lerp(moveTowards1, moveTowards2, progress);
+                                EyeLocation = Vector3.Lerp(levels[originalHighlight].mapLocation, levels[highlight].mapLocation, progress);
                             }
                             else
                             {
-                                CurrentPosition = Vector3.Lerp(moveTowards2, moveTowards1, num);
-                                EyeLocation = Vector3.Lerp(levels[highlight].mapLocation, levels[originalHighlight].mapLocation, num);
+                                CurrentPosition = Vector3.Lerp(moveTowards2, moveTowards1, progress);
+                                EyeLocation = Vector3.Lerp(levels[highlight].mapLocation, levels[originalHighlight].mapLocation, progress);
                             }
                         }
 
