@@ -62,12 +62,12 @@ namespace MysticMayhem
 
                 // Input manager
                 InputSettings.CheckInput(GamePad.GetState(Game1.ControllerMapping[DisplayManager.ManagingPause]), Keyboard.GetState(), gameTime);
-                ButtonMap controller = InputSettings.FromInput(GamePad.GetState(Game1.ControllerMapping[DisplayManager.ManagingPause]), Keyboard.GetState());
+                ButtonMap button = InputSettings.FromInput(GamePad.GetState(Game1.ControllerMapping[DisplayManager.ManagingPause]), Keyboard.GetState());
 
 
                 // The jump branch needs subhighlight == 4, but this screen never sets
                 // subhighlight, so it stays 0 and only the go-back check closes the screen.
-                if (InputSettings.IsGoBack(controller) || (highlight == 0 && subhighlight == 4 && InputSettings.IsJumping(controller)))
+                if (InputSettings.IsGoBack(button) || (highlight == 0 && subhighlight == 4 && InputSettings.IsJumping(button)))
                 {
                     // Control goes back to the "hero" slot before the screen is removed, so the
                     // next screen reads that controller mapping.
@@ -75,7 +75,7 @@ namespace MysticMayhem
                     DisplayManager.RemoveScreen(this);
                 }
 
-                if (InputSettings.IsPunch(controller))
+                if (InputSettings.IsPunch(button))
                 {
                     // Wraps 0, 1, 2 back to 0. Draw only has pages 0 to 2, so a fourth page needs
                     // both this modulus and the "/3" label changed.
