@@ -832,7 +832,7 @@ namespace MysticMayhem
                         scaleBox = MathHelper.Lerp(scaleBox, 210, progress);
                     }
 
-                    // StaticTimer is never reset in the shown code, so this glide plays only once,
+                    // StaticTimer is reset only in LoadContent, so this glide plays only once,
                     // for the first 500 ms after the tour ends or the screen loads. After that,
                     // moves are animated only by the isChangingLocation block.
                     if (StaticTimer <= TimeSpan.FromMilliseconds(500))
