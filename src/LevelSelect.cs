@@ -479,8 +479,8 @@ namespace MysticMayhem
                                 DisplayManager.ManagingPause = "hero";
                                 DisplayManager.AudioSystem.PlaySound("chosen");
                                 Loading.Reset();
-                                // Level 1 opens with the first intro video and every other level
-                                // opens with the second. The loading screen queues the movie, and
+                                // Level 1 passes Intro1 and every other level Intro2; Movie has no
+                                // video for either. The loading screen queues the movie, and
                                 // the level itself follows from DisplayManager.level, which is set
                                 // above.
                                 Loading.Load(DisplayManager, true, false, false, true, new Screen[] { new Movie(false, true, levels[highlight].levelNumber == 1 ? VideoType.Intro1 : VideoType.Intro2) });

@@ -349,8 +349,8 @@ namespace MysticMayhem
                                 DisplayManager.AddScreen(instructionsMenu);
                                 break;
                             case MenuStates.RestartLevel:
-                                // Survival restarts through Movie with no video. Adventure plays
-                                // the video for level 1 or for other levels before reloading.
+                                // Survival restarts through Movie with no video. Adventure passes
+                                // Kip for level 1 and Karma for other levels, which have none either.
                                 if (DisplayManager.IsSurvival)
                                 {
                                     StopMenuSounds();
