@@ -329,7 +329,7 @@ namespace MysticMayhem
            
            
             // Page 0 shows the controller, page 1 the survival goals, and page 2 the main goals.
-            // All three use the same panel rectangle as the dark backdrop.
+            // Page 0 fills the dark backdrop's rectangle; pages 1 and 2 sit 5 px lower.
             if (page == 0)
             {
                 DisplayManager.SpriteBatch.Draw(_controllerFront, new Rectangle(safeArea.Left + 20, safeArea.Top + 100, safeArea.Width - 40, safeArea.Height - 200), Color.White);
